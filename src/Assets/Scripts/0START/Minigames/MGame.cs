@@ -1,0 +1,18 @@
+using UnityEngine;
+
+namespace Galranix
+{
+    public class MGame : MonoBehaviour
+    {
+        void Start()
+        {
+
+        }
+
+        void Update()
+        {
+
+        }
+    }
+
+}

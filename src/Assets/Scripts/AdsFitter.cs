@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.Purchasing;
+
+namespace Galranix
+{
+    public class AdsFitter : MonoBehaviour
+    {
+
+    }
+}

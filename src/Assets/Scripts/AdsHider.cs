@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Galranix
+{
+    public class AdsHider : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Galranix
+{
+    public class ChatMessage_View : MonoBehaviour
+    {
+        [SerializeField]
+        Text oponentName;
+        [SerializeField]
+        Text Msg;
+        [SerializeField]
+        RawImage oponentAvatar;
+        [SerializeField]
+        Text time;
+        public void Init(string id)
+        {
+            ChatMsgManager CMM = SingltonManager<ChatMsgManager>.Instance;
+            oponentName.text = CMM.Companions[id];
+            Msg.text = CMM.GetLastMessage(id).cm_text;
+            time.text = CMM.GetAmountNewMsg(id).ToString();
+        }
+    }
+}

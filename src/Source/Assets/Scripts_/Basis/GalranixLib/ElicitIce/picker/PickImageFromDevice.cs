@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace ElicitIce
+{
+    public delegate void ImageResultFunc(string pathToImg);
+}
