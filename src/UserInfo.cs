@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using NSqlite;
 using UnityEngine.Purchasing;
 
 namespace Galranix

@@ -194,13 +194,13 @@ namespace Galranix
 
 		public static void ChangeDisplayedName(string newName)
 		{
-			GLOBAL.Instance.currentServer.SetName(newName, () => { Instance.GetData(); });
+			GLOBAL.Instance.currentServer.SetName(newName, () => { Instance.GetData(); }, null);
 		}
 
 		public static void SetGender(string gender)
 		{
 			Instance.extra.gender = gender;
-			GLOBAL.Instance.currentServer.ChangeGender(gender);
+			GLOBAL.Instance.currentServer.ChangeGender(gender, null, null);
 		}
 
 		#endregion

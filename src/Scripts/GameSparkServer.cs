@@ -15,7 +15,6 @@ using GameSparks.Api.Responses;
 using GameSparks.Core;
 using System.Security.Cryptography;
 using PurchaseManager;
-using GameSparks.RT;
 using Facebook.Unity;
 using Firebase.Messaging;
 
@@ -232,7 +231,7 @@ namespace Galranix
             }
             else if (e.Message.Data.ContainsKey("msg_ID"))
             {
-                StartCoroutine(KnockModule.Inst.showWithDelay(e.Message.Data["msg_ID"]));
+                StartCoroutine(KnockModule.inst.showWithDelay(e.Message.Data["msg_ID"]));
             }
             else if (e.Message.Data.ContainsKey("EventEnd"))
             {
@@ -601,6 +600,7 @@ namespace Galranix
             {
                 GS.Reconnect();
             }
+            if (!state && onConnectionLost != null) onConnectionLost(this, null);
             online = state;
         }
 

@@ -101,7 +101,7 @@ namespace Galranix {
 						}
 						// вызов на игру от меня самого(нулевая статусная игра)
 						else {
-							if (game.challenger._id == UserManager.myInfo.userId && game.gameState == GameState.ACCEPTED) {
+							if (game.challenger._id == UserManager.myInfo.userId && game.gameState == GameState.ISSUED) {
 								if (game.expires > 0) {
 									checkingType = SessionFilterType.issued;
 									counterDic[checkingType] += 1;

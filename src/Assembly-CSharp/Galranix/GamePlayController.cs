@@ -587,7 +587,7 @@ namespace Galranix
                             }
                             else
                             {
-                                Alert.ShowAlert("Game/WrongCap", true, type: 1, OK: null, Cancel: null);
+                                Alert.ShowAlert("Game/WrongCap", true, 1, null, null);
                             }
                             return;
                         }
@@ -813,7 +813,7 @@ namespace Galranix
 
         public void DoTurn()
         {
-            Alert.ShowAlert("Alert/CompleteMove", true, type: 0, OK: doTurn, Cancel: () => { });
+            Alert.ShowAlert("Alert/CompleteMove", true, 0, doTurn, () => { });
         }
 
         void doTurn()

@@ -91,7 +91,7 @@ public class StoreFramePicker : MonoBehaviour
             _playerAvatar.texture = FBPPManager.getPP(UserManager.Instance.extra.fb_id);
         }
 
-        availableFrames = PurchaseManager.GetProducts().FindAll(product => product.category == "frame");
+        availableFrames = PurchaseManager.PurchaseManager.GetProducts().FindAll(product => product.category == "frame");
 
         uiFames.Clear();
 
@@ -168,7 +168,7 @@ public class StoreFramePicker : MonoBehaviour
     {
         string frameToBuyName = "frame_" + uiFames[currentFrameIndex].Name + "_" + currentActiveToggle;
         var sparkFrame = availableFrames.Find(frame => frame._id == frameToBuyName);
-        PurchaseManager.instance.BuyProductID(sparkFrame.googleKey);
+        PurchaseManager.PurchaseManager.instance.BuyProductID(sparkFrame.googleKey);
     }
 
     public void Close()

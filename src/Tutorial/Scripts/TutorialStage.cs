@@ -323,7 +323,7 @@ namespace Galranix
 
             foreach (Cell x in GamePlayController.instance.newLetters)
             {
-                if (x.capType != CapType.none)
+                if (x.capType != Cell.CapType.none)
                     currentGame.gameData.lastMove.capsUsed += x.value;
             }
             currentGame.gameData.lastMove.power = Mathf.FloorToInt(.1f * (currentGame.gameData.lastMove.capsUsed));

@@ -40,7 +40,7 @@ namespace Galranix
 					case GameState.preSet:
 						return Mathf.FloorToInt(moveTimer - GLOBAL.CurrentTimeSeconds);
                     default:
-                        return Mathf.FloorToInt(expires - GLOBAL.CurrentTimeSeconds);
+                        return Mathf.FloorToInt(challExpires - GLOBAL.CurrentTimeSeconds);
                 }
 
 			}

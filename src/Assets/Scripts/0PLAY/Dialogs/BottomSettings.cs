@@ -98,7 +98,7 @@ namespace Galranix
             {
                 tab.Value.SetState(tab.Key == id);
             }
-            GLOBAL.Instance.currentServer.UpdateLanguage(id.Substring(0, 2));
+            GLOBAL.Instance.currentServer.UpdateLanguage(id.Substring(0, 2), null, null);
         }
 
         public void ConsentSetups()

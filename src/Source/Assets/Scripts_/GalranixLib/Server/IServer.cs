@@ -2,15 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum LowResourceName
-{
-    Coin,
-    Power,
-    Rock,
-    Paper,
-    Scissors
-}
-
 namespace Galranix
 {
     public enum SessionFilterType

@@ -18,6 +18,7 @@ namespace Galranix
 		{
 			Companions = new Dictionary<string, string> ();
 			LoadFakeMessages ();
+			LoadMessages ();
 		}
 
 		public void LoadMessages()
