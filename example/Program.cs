@@ -8,7 +8,7 @@ using Galranix;
 using UnityEngine;
 using UnityEngine.UI;
 
-class Program
+public class Program
 {
     static void Main(string[] args)
     {
@@ -27,21 +27,9 @@ class Program
         notification.button = Child<Button>(dialog, "Button");
         Resources.Register("NoConnectionNotification", notification);
 
-        // The first scene: its Canvas, the splash, and GLOBAL's object with the server, the modules and the managers.
-        new GameObject("Canvas").AddComponent<Canvas>();
+        // The first scene: the splash, its Canvas, and GLOBAL's object.
         new GameObject("Splash").AddComponent<SplashScene>().splashes.Add(new SplashInstance { duration = 1f });
-        GameObject root = new GameObject("GLOBAL");
-        root.SetActive(false);
-        root.AddComponent<GameSparkServer>();
-        root.AddComponent<UserManager>();
-        root.AddComponent<SessionsController>();
-        root.AddComponent<KnockModule>();
-        root.AddComponent<GLOBAL>();
-        root.AddComponent<SoundManager>();
-        root.AddComponent<DBManager>();
-        root.AddComponent<FBPPManager>();
-        root.AddComponent<PurchaseManager.PurchaseManager>();
-        root.SetActive(true);
+        FirstScene();
 
         bool loaded = false;
         for (int frame = 0; frame < 600 && !loaded; frame++)
@@ -63,6 +51,25 @@ class Program
         Console.WriteLine("Tournaments: " + string.Join(", ", GLOBAL.Instance.lbConfigs.Keys));
         Console.WriteLine("Sessions: " + string.Join(", ", SessionsController.Instance.sessions.Select(s => s._id + " " + s.gameState)));
         Console.WriteLine("Dialogs: " + string.Join(", ", KnockModule.inst.knockList.Select(k => k._id + " (" + k.newAmount + " new)")));
+    }
+
+    /// <summary>The first scene's Canvas and GLOBAL's object with the server, the modules and the managers the game keeps alive.</summary>
+    public static GLOBAL FirstScene()
+    {
+        new GameObject("Canvas").AddComponent<Canvas>();
+        GameObject root = new GameObject("GLOBAL");
+        root.SetActive(false);
+        root.AddComponent<GameSparkServer>();
+        root.AddComponent<UserManager>();
+        root.AddComponent<SessionsController>();
+        root.AddComponent<KnockModule>();
+        root.AddComponent<GLOBAL>();
+        root.AddComponent<SoundManager>();
+        root.AddComponent<DBManager>();
+        root.AddComponent<FBPPManager>();
+        root.AddComponent<PurchaseManager.PurchaseManager>();
+        root.SetActive(true);
+        return root.GetComponent<GLOBAL>();
     }
 
     static string SceneManagerName()

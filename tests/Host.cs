@@ -88,20 +88,9 @@ namespace Galranix.Tests
         /// <summary>GLOBAL's object as the first scene holds it, and the scene's Canvas.</summary>
         public GLOBAL Global()
         {
-            GameObject root = new GameObject("GLOBAL");
-            root.SetActive(false);
-            root.AddComponent<GameSparkServer>();
-            root.AddComponent<UserManager>();
-            root.AddComponent<SessionsController>();
-            root.AddComponent<KnockModule>();
-            root.AddComponent<GLOBAL>();
-            root.AddComponent<SoundManager>();
-            root.AddComponent<DBManager>();
-            root.AddComponent<FBPPManager>();
-            root.AddComponent<PurchaseManager.PurchaseManager>();
-            root.SetActive(true);
-            Canvas = new GameObject("Canvas").AddComponent<Canvas>();
-            return root.GetComponent<GLOBAL>();
+            GLOBAL global = Program.FirstScene();
+            Canvas = UnityEngine.Object.FindObjectOfType<Canvas>();
+            return global;
         }
 
         public Canvas Canvas;
