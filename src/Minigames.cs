@@ -35,6 +35,7 @@ namespace Galranix
 
         public void OnEnable()
         {
+            GLOBAL.Instance.AddDialogToList(Constants.Dialog_Chances);
             Instance = this;
             GLOBAL.onSecond += onSeconds;
             onSeconds();
@@ -46,6 +47,7 @@ namespace Galranix
 
         public void OnDisable()
         {
+            GLOBAL.Instance.CheckIfLastAndRemove(Constants.Dialog_Chances);
             GLOBAL.onSecond -= onSeconds;
 
             AdsManager.Instance.ClearRewardedVideoActions();
@@ -177,6 +179,8 @@ namespace Galranix
         public void StopVideoLoading()
         {
             PanelVideoLoading.SetActive(false);
+            StopGainingPower();
+            AdsManager.Instance.ClearRewardedVideoActions();
 
             PowerForWaitingToGo = 0;
             if (loadingPhrasesRoutine != null)

@@ -45,9 +45,13 @@ namespace Galranix.Tests
             GS.Handler = Answer;
         }
 
-        /// <summary>Static state the game keeps between scenes; a new process would start without it.</summary>
+        static Dictionary<FieldInfo, object> initialValues;
+
+        /// <summary>Static state the game keeps between scenes; a new process would start with the initial values.</summary>
         static void ResetStatics()
         {
+            bool first = initialValues == null;
+            if (first) initialValues = new Dictionary<FieldInfo, object>();
             foreach (Type type in typeof(GLOBAL).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 {
@@ -57,7 +61,11 @@ namespace Galranix.Tests
                         field.SetValue(null, null);
                     else if (value is IDictionary dictionary) dictionary.Clear();
                     else if (value is IList list && !list.IsFixedSize) list.Clear();
-                    else if (field.FieldType == typeof(bool)) field.SetValue(null, false);
+                    else if (field.FieldType.IsValueType || field.FieldType == typeof(string))
+                    {
+                        if (first) initialValues[field] = value;
+                        else if (initialValues.TryGetValue(field, out object initial)) field.SetValue(null, initial);
+                    }
                 }
             UserManager.myInfo = new UserInfo();
             GLOBAL.CurrentTimeSeconds = (long)((JObject)JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "server.json")))["GetChallenges"])["scriptData"]["Time"];

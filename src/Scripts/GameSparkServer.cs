@@ -763,6 +763,7 @@ namespace Galranix
 			new LogEventRequest().SetEventKey("CreateChallenge")
 								 .SetEventAttribute("lang", lang)
 								 .SetEventAttribute("fieldSize", fieldSize)
+								 .SetEventAttribute("duration", duration)
 								 .SetEventAttribute("oponentId", oponentID)
 								 .SetEventAttribute("why", why)
 								 .Send(successResponse => {

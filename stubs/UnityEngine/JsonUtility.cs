@@ -18,7 +18,14 @@ namespace UnityEngine
             Converters = { new LenientInteger() },
         };
 
-        public static T FromJson<T>(string json) => string.IsNullOrEmpty(json) ? default : JsonConvert.DeserializeObject<T>(json, settings);
+        /// <summary>As Unity's serializer, leaves no nested serializable object, list or array null.</summary>
+        public static T FromJson<T>(string json)
+        {
+            if (string.IsNullOrEmpty(json)) return default;
+            T result = JsonConvert.DeserializeObject<T>(json, settings);
+            if (result != null && !typeof(T).IsPrimitive && typeof(T) != typeof(string)) Serialization.FillNulls(result, 0, false);
+            return result;
+        }
 
         /// <summary>Writes the fields that the JSON holds into an existing object (also a MonoBehaviour or ScriptableObject).</summary>
         public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, settings);

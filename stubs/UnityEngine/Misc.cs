@@ -102,7 +102,9 @@ namespace UnityEngine
 
         public void Play() => isPlaying = clip != null;
         public void Stop() => isPlaying = false;
-        public void PlayOneShot(AudioClip clip) { }
+        /// <summary>Host-only: the clips given to PlayOneShot, in order (nothing is heard here).</summary>
+        public readonly List<AudioClip> OneShots = new List<AudioClip>();
+        public void PlayOneShot(AudioClip clip) { if (clip != null) OneShots.Add(clip); }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -170,14 +170,14 @@ namespace UnityEngine
             ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
 
         /// <summary>What Unity's serializer gives a fresh component: no null strings, lists, arrays, events or serializable objects.</summary>
-        internal static void FillNulls(object target, int depth)
+        internal static void FillNulls(object target, int depth, bool strings = true)
         {
             foreach (var f in Fields(target.GetType()))
             {
                 var t = f.FieldType;
-                if (f.GetValue(target) != null || typeof(Object).IsAssignableFrom(t) || t.IsValueType) continue;
+                if (f.GetValue(target) != null || typeof(Object).IsAssignableFrom(t) || t.IsValueType || !strings && t == typeof(string)) continue;
                 object value = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : depth < 7 ? New(t) : null;
-                if (value != null && !(value is string) && !(value is IList)) FillNulls(value, depth + 1);
+                if (value != null && !(value is string) && !(value is IList)) FillNulls(value, depth + 1, strings);
                 f.SetValue(target, value);
             }
         }

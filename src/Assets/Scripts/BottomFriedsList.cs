@@ -102,10 +102,12 @@ namespace Galranix
 
         public void OnEnable()
         {
+            GLOBAL.Instance.AddDialogToList(Constants.Dialog_ShortLists);
             UserManager.onDetailsChanged += OnAccountUpdate;
         }
         public void OnDisable()
         {
+            GLOBAL.Instance.CheckIfLastAndRemove(Constants.Dialog_ShortLists);
             UserManager.onDetailsChanged -= OnAccountUpdate;
         }
 

@@ -36,11 +36,13 @@ namespace Galranix
         }
         public virtual void OnEnable()
         {
+            GLOBAL.Instance.AddDialogToList(Constants.Dialog_Messages);
             UserManager.onDetailsChanged += OnAccountUpdate;
             KnockModule.onKnocking += OnKnocking;
         }
         public void OnDisable()
         {
+            GLOBAL.Instance.CheckIfLastAndRemove(Constants.Dialog_Messages);
             UserManager.onDetailsChanged -= OnAccountUpdate;
             KnockModule.onKnocking -= OnKnocking;
         }

@@ -62,15 +62,20 @@ namespace PurchaseManager
             return products.Find(x => x._id == shortCode);
         }
 
+        /// <summary>
+        /// Покупка товара по его _id или googleKey: за деньги - через магазин, за монеты - на сервере
+        /// </summary>
         public void BuyProductID(string productId)
         {
-            Product product = controller != null && !string.IsNullOrEmpty(productId) ? controller.products.WithID(productId) : null;
-            if (product != null && product.availableToPurchase)
-                controller.InitiatePurchase(product);
-            else if (FindProduct(productId) != null)
-                GLOBAL.Instance.currentServer.VirtualBought(productId);
-            else
+            SparkProducts spark = products.Find(x => x._id == productId || x.googleKey == productId);
+            if (spark == null)
                 Debug.Log("Product not found: " + productId);
+            else if (string.IsNullOrEmpty(spark.googleKey))
+                GLOBAL.Instance.currentServer.VirtualBought(spark._id);
+            else if (spark.uProduct != null && spark.uProduct.availableToPurchase)
+                controller.InitiatePurchase(spark.uProduct);
+            else
+                Debug.Log("Store product not available: " + spark.googleKey);
         }
 
         public void OnInitialized(IStoreController storeController, IExtensionProvider extensions)

@@ -104,8 +104,14 @@ namespace Galranix
             {
                 if (response.HasErrors || response.ScriptData == null || !response.ScriptData.ContainsKey("knock"))
                     return;
-                Knock knock = inst.Replace(Parse(response.ScriptData.GetGSData("knock").JSON));
-                Knocking(knock);
+                Knock knock = Parse(response.ScriptData.GetGSData("knock").JSON);
+                Knock held = inst.knockList.Find(x => x._id == knockId);
+                // Ничего нового: остается то, что уже прочитано здесь, и экраны не оповещаются снова
+                // (KnockKnock.OnKnocking сам вызывает GetKnock, иначе запросы шли бы без конца)
+                if (held != null && knock.msgs.Count <= held.msgs.Count)
+                    knock = held;
+                else
+                    Knocking(inst.Replace(knock));
                 if (done != null) done(knock);
             });
         }

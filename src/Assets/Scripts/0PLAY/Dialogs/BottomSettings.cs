@@ -29,12 +29,14 @@ namespace Galranix
 
         public void OnEnable()
         {
+            GLOBAL.Instance.AddDialogToList(Constants.Dialog_Services);
             UserManager.onDetailsChanged += OnAccountUpdate;
             OnAccountUpdate();
         }
 
         public void OnDisable()
         {
+            GLOBAL.Instance.CheckIfLastAndRemove(Constants.Dialog_Services);
             UserManager.onDetailsChanged -= OnAccountUpdate;
 
         }

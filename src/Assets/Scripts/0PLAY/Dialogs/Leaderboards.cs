@@ -130,7 +130,7 @@ namespace Galranix
             {
                 if (currenConfig.hasPrevious && showCurrent)
                 {
-                    float time = (currenConfig.expiresAt * 0.001f) - GLOBAL.CurrentTimeSeconds;
+                    float time = (float)((currenConfig.expiresAt * 0.001) - GLOBAL.CurrentTimeSeconds);
                     if (time > 0)
                     {
                         if (time > 60*60)

@@ -38,11 +38,13 @@ namespace Galranix
 
         public void OnEnable()
         {
+            GLOBAL.Instance.AddDialogToList(Constants.Dialog_Chat);
             KnockModule.onKnocking += OnKnocking;
         }
 
         public void OnDisable()
         {
+            GLOBAL.Instance.CheckIfLastAndRemove(Constants.Dialog_Chat);
             KnockModule.onKnocking -= OnKnocking;
         }
 
@@ -116,7 +118,7 @@ namespace Galranix
                 if (k.SendDate.Subtract(oldend).Days>0)
                 {
                     GameObject go = Instantiate(timeBetween, msgParent);
-                    go.GetComponentInChildren<Text>().text = k.SendDate.ToLocalTime().ToShortDateString();
+                    go.GetComponentInChildren<Text>(true).text = k.SendDate.ToLocalTime().ToShortDateString();
                     oldend = k.SendDate;
                 }
                 if (k.isMine)

@@ -32,8 +32,7 @@ namespace Galranix
                 Button item = Instantiate(productPrefab, productsParent);
                 item.name = product._id;
                 item.GetComponentInChildren<Text>().text = product.uProduct != null ? product.uProduct.metadata.localizedPriceString : product.cost.ToString();
-                string id = product.uProduct != null ? product.googleKey : product._id;
-                item.onClick.AddListener(() => PurchaseManager.PurchaseManager.instance.BuyProductID(id));
+                item.onClick.AddListener(() => PurchaseManager.PurchaseManager.instance.BuyProductID(product._id));
             }
         }
 
