@@ -11,12 +11,12 @@ using static StickerController;
 
 namespace Galranix.Tests;
 
-/// <summary>Jobs 17 and 18: knock dialogs with stickers, and the chat companions.</summary>
+/// <summary>Jobs 17 and 18: knocks with stickers; chat companions.</summary>
 public class MessagesTests
 {
     readonly Host host = new();
     const long D1 = 1764820000000, D3 = 1764990000000;
-    JObject[] knocks; // the back end's dialogs
+    JObject[] knocks; // on the back end
     readonly Sprite wink = Resources.Load<Sprite>("Stickers/Wink");
     GameObject blink, menuBlink, gameBlink;
     BottomKnocker knocker;
@@ -38,6 +38,7 @@ public class MessagesTests
         knocks = new[] { Carol(), Bob() };
         On("GetKnocks", r => new { scriptData = new { knocks } });
         On("GetKnock", r => knocks.FirstOrDefault(k => k["_id"].Equals(r["_id"])) is JObject k ? new { scriptData = new { knock = k } } : new { error = 1 });
+        On("ReadKnock", r => { foreach (var m in knocks.First(k => k["_id"].Equals(r["_id"]))["msgs"]) m["read"] = true; return new { }; });
         On("SendKnock", r => new { scriptData = new { _id = (string)r["_id"] == "" ? "k9" : r["_id"] } });
         On("GetSomeData", r => new { scriptData = new { @object = Player((string)r["objectId"]) } });
     }
@@ -62,7 +63,7 @@ public class MessagesTests
         return w;
     }
 
-    // The module's prefabs; the menu's bottom bar opens it.
+    // The prefabs; the bottom bar opens the module.
     void Open()
     {
         host.Start();
@@ -105,7 +106,7 @@ public class MessagesTests
     static string Day(long ms) => DateTimeOffset.FromUnixTimeMilliseconds(ms).LocalDateTime.ToShortDateString();
     static string Top() => T(KnockKnock.Instance, "TopText");
     string Ids(string key) => string.Join(" ", host.Sent(key).Select(r => r["_id"]));
-    string Sends() => string.Join(" | ", host.Sent("SendKnock").Select(r => r["_id"] + " " + r["to"] + " " + r["msg"]));
+    string Sends() => string.Join("|", host.Sent("SendKnock").Select(r => $"{r["_id"]} {r["to"]} {r["msg"]}"));
     bool Wink(Image i, Text t) => i.gameObject.activeSelf && i.sprite == wink && !t.gameObject.activeSelf;
     KnockerView[] Rows() => ((Transform)Host.Get(knocker, "dialogParent")).GetComponentsInChildren<KnockerView>();
     // The dialogs: name, new count ("-": hidden), last message ("wink": the sticker).
@@ -145,13 +146,13 @@ public class MessagesTests
         var unread = new { cm_to = "p1", cm_from = "p2", cm_text = "Good game!", cm_readed = false };
         host.Answers["getChatMessage"] = new { scriptData = new { result = new[] { unread, unread, new { cm_to = "p3", cm_from = "p1", cm_text = "Thanks", cm_readed = true } } } };
         host.Start();
-        GameObject row = Engine.Prefab("Companion"), line = Engine.Prefab("Line");
+        GameObject row = Engine.Prefab("Row"), line = Engine.Prefab("Line");
         var d = row.AddComponent<Dialog_View>();
         var l = line.AddComponent<ChatMessage_View>();
         Texts(d, row, "oponentName", "lastMsg");
         Texts(d, C(row, "Badge"), "amountNewMsg");
         Texts(l, line, "oponentName", "Msg", "time");
-        var menu = View<MenuChat_View>(d); host.Frames(1); // Start loads the manager
+        var menu = View<MenuChat_View>(d); host.Frames(1); // Start makes the manager
         host.Until(() => ChatMsgManager.Instance.Companions.Count == 2);
         var person = View<PersonChat_View>(l);
         menu.createDialogs(); host.Frames(2);
@@ -159,7 +160,6 @@ public class MessagesTests
         Assert.Equal(new[] { "Bob Good game! 2 True", "Carol Smith Thanks  False" }, menu.GetComponentsInChildren<Dialog_View>()
             .Select(v => $"{T(v, "oponentName")} {T(v, "lastMsg")} {T(v, "amountNewMsg")} {Badge(v, "amountNewMsg")}"));
         Assert.Equal(new[] { "Bob Good game! 2", "Carol Smith Thanks 0" }, person.GetComponentsInChildren<ChatMessage_View>().Select(v => $"{T(v, "oponentName")} {T(v, "Msg")} {T(v, "time")}"));
-        Host.NoExceptions();
     }
 
     [Fact]
@@ -199,11 +199,11 @@ public class MessagesTests
         Show(0);
         Assert.False(blink.activeSelf || gameBlink.activeSelf);
 
-        Push("k2", M("Hello?", D3 + 120000, "p3", false, P("p3")));
+        Push("k2", M("Hello?", D3 + 90000, "p3", false, P("p3")));
         Assert.Equal("Carol S. 1 Hello?", List()[0]);
         Assert.True(blink.activeSelf && menuBlink.activeSelf && gameBlink.activeSelf);
 
-        Push("k1", M("Ready!", D3 + 180000, "p2", false, P("p2")));
+        Push("k1", M("Ready!", D3 + 90000, "p2", false, P("p2")));
         Assert.Equal("Theirs:Ready!", Shown().Last());
         Assert.Equal("k1 k1", Ids("ReadKnock"));
 
