@@ -17,15 +17,7 @@ public class Program
         Engine.Scenes = new List<string> { "Splash", Constants.MenuScene, Constants.GameScene };
         Engine.OnSceneLoad = BuildScene;
 
-        // The no-connection dialog, which GLOBAL shows when the server can't be reached or the version is old.
-        GameObject dialog = Engine.Prefab("NoConnectionNotification");
-        NoConnectionNotification notification = dialog.AddComponent<NoConnectionNotification>();
-        notification.headerText = Child<Text>(dialog, "Header Text");
-        notification.mainText = Child<Text>(dialog, "Main Text");
-        notification.buttonText = Child<Text>(dialog, "Button Text");
-        notification.Header = Child<Image>(dialog, "Header");
-        notification.button = Child<Button>(dialog, "Button");
-        Resources.Register("NoConnectionNotification", notification);
+        NoConnectionPrefab();
 
         // The first scene: the splash, its Canvas, and GLOBAL's object.
         new GameObject("Splash").AddComponent<SplashScene>().splashes.Add(new SplashInstance { duration = 1f });
@@ -51,6 +43,19 @@ public class Program
         Console.WriteLine("Tournaments: " + string.Join(", ", GLOBAL.Instance.lbConfigs.Keys));
         Console.WriteLine("Sessions: " + string.Join(", ", SessionsController.Instance.sessions.Select(s => s._id + " " + s.gameState)));
         Console.WriteLine("Dialogs: " + string.Join(", ", KnockModule.inst.knockList.Select(k => k._id + " (" + k.newAmount + " new)")));
+    }
+
+    /// <summary>The no-connection dialog prefab, which GLOBAL shows when the server can't be reached or the version is old.</summary>
+    public static void NoConnectionPrefab()
+    {
+        GameObject dialog = Engine.Prefab("NoConnectionNotification");
+        NoConnectionNotification notification = dialog.AddComponent<NoConnectionNotification>();
+        notification.headerText = Child<Text>(dialog, "Header Text");
+        notification.mainText = Child<Text>(dialog, "Main Text");
+        notification.buttonText = Child<Text>(dialog, "Button Text");
+        notification.Header = Child<Image>(dialog, "Header");
+        notification.button = Child<Button>(dialog, "Button");
+        Resources.Register("NoConnectionNotification", notification);
     }
 
     /// <summary>The first scene's Canvas and GLOBAL's object with the server, the modules and the managers the game keeps alive.</summary>

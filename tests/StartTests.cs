@@ -28,18 +28,6 @@ namespace Galranix.Tests
             go.SetActive(true);
         }
 
-        static void NoConnectionPrefab()
-        {
-            GameObject prefab = Engine.Prefab("NoConnectionNotification");
-            NoConnectionNotification dialog = prefab.AddComponent<NoConnectionNotification>();
-            dialog.headerText = Host.Add<Text>(prefab.transform, "Header Text");
-            dialog.mainText = Host.Add<Text>(prefab.transform, "Main Text");
-            dialog.buttonText = Host.Add<Text>(prefab.transform, "Button Text");
-            dialog.Header = Host.Add<Image>(prefab.transform, "Header");
-            dialog.button = Host.Add<Button>(prefab.transform, "Button");
-            Resources.Register("NoConnectionNotification", dialog);
-        }
-
         [Fact]
         public void SplashLoadsMenuWhereLoadingSignsInAndLoadsEveryModule()
         {
@@ -72,7 +60,7 @@ namespace Galranix.Tests
         [Fact]
         public void OldVersionShowsUpdateDialogAndStopsLoading()
         {
-            NoConnectionPrefab();
+            Program.NoConnectionPrefab();
             host.Script("versionCheck")["version"] = 2.5;
             host.Global().Reconnect();
             host.Until(() => Object.FindObjectOfType<NoConnectionNotification>() != null);
@@ -88,7 +76,7 @@ namespace Galranix.Tests
         [Fact]
         public void LostConnectionShowsDialogWhoseButtonLoadsAgain()
         {
-            NoConnectionPrefab();
+            Program.NoConnectionPrefab();
             GS.StandInOnline = false;
             host.Global().Reconnect();
             host.Until(() => Object.FindObjectOfType<NoConnectionNotification>() != null);

@@ -29,7 +29,7 @@ namespace Galranix
         {
             Server.onSessionUpdated += SessionsReceived;
             Server.challengeUpdate += ChallengeUpdated;
-            Server.ConnectOnChallengeReceived(game => GetData());
+            Server.ConnectOnChallengeReceived(ChallengeReceived);
             initted = true;
         }
 
@@ -47,6 +47,17 @@ namespace Galranix
             foreach (gameInstance game in games)
                 sessionsDic[game._id] = game;
             isDone = true;
+            SessionsChanged();
+        }
+
+        /// <summary>
+        /// Новый вызов ко мне: показываем его сразу, до свежего списка с сервера
+        /// </summary>
+        private void ChallengeReceived(gameInstance game)
+        {
+            if (!sessionsDic.ContainsKey(game._id))
+                sessions.Add(game);
+            sessionsDic[game._id] = game;
             SessionsChanged();
         }
 
