@@ -40,7 +40,7 @@ public class Program
         if (!loaded) return;
         Console.WriteLine("Coins: " + UserManager.myInfo.currencies.coins + ", power: " + UserManager.Instance.extra.power + ", free slots: " + UserManager.Instance.extra.FreeSlots);
         Console.WriteLine("Languages: " + string.Join(", ", GLOBAL.Instance.langsList));
-        Console.WriteLine("Tournaments: " + string.Join(", ", GLOBAL.Instance.lbConfigs.Keys));
+        Console.WriteLine("Tournaments: " + (GLOBAL.Instance.lbConfigs == null ? "none" : string.Join(", ", GLOBAL.Instance.lbConfigs.Keys)));
         Console.WriteLine("Sessions: " + string.Join(", ", SessionsController.Instance.sessions.Select(s => s._id + " " + s.gameState)));
         Console.WriteLine("Dialogs: " + string.Join(", ", KnockModule.inst.knockList.Select(k => k._id + " (" + k.newAmount + " new)")));
     }

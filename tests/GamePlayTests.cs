@@ -204,10 +204,11 @@ namespace Galranix.Tests
         public void PlayingAMoveShowsTheBoardPlacesALetterMarksAWordAndSendsTheTurn()
         {
             host.Start();
+            PlayerPrefs.SetInt(Constants.PP_CellValues, 0); // cell values switched off in the settings (job 24)
             Open(Game());
             Assert.Equal(new[] { "C", "3", "gray" }, new[] { gc.cells[5, 4].letterText.text, gc.cells[5, 4].letterCostText.text, gc.cells[5, 4].bgImage.sprite.name });
             Assert.Equal("OrangeCell3", gc.cells[5, 7].bgImage.sprite.name);
-            Assert.Equal(new[] { "Lx2", "b15", "15" }, new[] { gc.cells[6, 7].bgImage.sprite.name, gc.cells[5, 8].bgImage.sprite.name, gc.cells[5, 8].letterText.text });
+            Assert.Equal(new[] { "Lx2", "", "", "b15", "15" }, new[] { gc.cells[6, 7].bgImage.sprite.name, gc.cells[6, 7].letterText.text, gc.cells[6, 7].letterCostText.text, gc.cells[5, 8].bgImage.sprite.name, gc.cells[5, 8].letterText.text });
             Assert.Equal("old_rock", gc.cells[2, 2].bgImage.sprite.name);
             Assert.False(gc.cells[2, 2].letterText.gameObject.activeSelf);
             Assert.False(gc.cells[0, 0].bgImage.enabled);

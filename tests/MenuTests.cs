@@ -69,28 +69,50 @@ namespace Galranix.Tests
         static bool DeclineShown() => ((Button)Host.Get(Host.ShownAlert(), "declineBTN")).gameObject.activeSelf;
         static void Press(string button) => ((Button)Host.Get(Host.ShownAlert(), button)).onClick.Invoke();
 
+        // The Services prefab: the settings with their switches, and the tab buttons OpenModule presses.
+        static void Services()
+        {
+            BottomSettings services = Engine.Prefab("Services").AddComponent<BottomSettings>();
+            foreach (var field in typeof(BottomSettings).GetFields().Where(f => f.FieldType == typeof(GameObject)))
+                field.SetValue(services, Host.Child(services.transform, field.Name));
+            Transform buttons = Host.Child(Host.Child(services.transform, "Panel Tabs").transform, "Panel Tab Buttons").transform;
+            GameObject settings = Host.Child(services.transform, "Settings"), manual = Host.Child(services.transform, "Manual");
+            settings.SetActive(false);
+            manual.SetActive(false);
+            Engine.AddPersistentListener(Host.Add<Button>(buttons, "Button Settings Tab").onClick, () => settings.SetActive(true));
+            Engine.AddPersistentListener(Host.Add<Button>(buttons, "Button Manual Tab").onClick, () => manual.SetActive(true));
+            Resources.Register("BottomModules/Services", services);
+        }
+
         [Fact]
         public void BottomMenuOpensAndClosesModulesAndEscapeAsksToQuit()
         {
-            host.Global();
+            host.Start();
             Host.AlertPrefab();
             BottomController bottom = Bottom();
-            BottomModule friends = Engine.Prefab("Friends").AddComponent<BottomModule>();
+            BottomFriedsList friends = Engine.Prefab("ShortLists").AddComponent<BottomFriedsList>();
             friends.bottompart = Host.Child(friends.transform, "Search").transform;
-            Resources.Register("BottomModules/Friends", friends);
+            Host.Set(friends, "listParent", Host.Child(friends.transform, "List").transform);
+            Resources.Register("BottomModules/ShortLists", friends);
+            UserManager.Instance.extra.white.Clear();
+            Services();
 
-            bottom.OpenModule("Friends");
+            bottom.OpenModule("ShortLists");
             Transform main = (Transform)Host.Get(bottom, "mainModuleParent"), extra = (Transform)Host.Get(bottom, "bottomExtraParent");
-            Assert.Equal("Friends(Clone)", main.GetChild(0).name);
+            Assert.Equal("ShortLists(Clone)", main.GetChild(0).name);
             Assert.Equal("Search", extra.GetChild(0).name);
             Assert.False(sessions.activeSelf);
             Assert.True(bottom.menuAnimation.GetCurrentAnimatorStateInfo(0).IsName("MenuClose"));
 
-            bottom.CurrentModule.Close();
+            bottom.OpenModule("Services"); // one module replaces another
+            host.Frames(1);
+            Assert.Equal(new[] { Constants.Dialog_Services }, GLOBAL.Instance.dialogsStack);
+            Escape();
             host.Frames(1);
             Assert.True(sessions.activeSelf);
             Assert.Equal(0, main.childCount + extra.childCount);
 
+            Thread.Sleep(150);
             Escape();
             Assert.Equal(Quit, Host.AlertText());
             Press("confirmBTN");
@@ -104,19 +126,11 @@ namespace Galranix.Tests
             host.Global();
             BottomController bottom = Bottom();
             UserProfile_view profile = Profile();
-            BottomModule services = Engine.Prefab("Services").AddComponent<BottomModule>();
-            Transform buttons = Host.Child(Host.Child(services.transform, "Panel Tabs").transform, "Panel Tab Buttons").transform;
-            GameObject settings = Host.Child(services.transform, "Settings"), manual = Host.Child(services.transform, "Manual");
-            settings.SetActive(false);
-            manual.SetActive(false);
-            Engine.AddPersistentListener(Host.Add<Button>(buttons, "Button Settings Tab").onClick, () => settings.SetActive(true));
-            Engine.AddPersistentListener(Host.Add<Button>(buttons, "Button Manual Tab").onClick, () => manual.SetActive(true));
-            Resources.Register("BottomModules/Services", services);
+            Services();
 
             bottom.OpenModule("ServicesSettings");
             host.Frames(6);
             Assert.True(profile == null);
-            Assert.True(GLOBAL.Instance.IsNoDialogsInStack());
             Transform shown = bottom.CurrentModule.transform;
             Assert.True(shown.Find("Settings").gameObject.activeSelf);
             Assert.False(shown.Find("Manual").gameObject.activeSelf);

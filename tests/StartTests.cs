@@ -58,6 +58,20 @@ namespace Galranix.Tests
         }
 
         [Fact]
+        public void FailedTournamentsAnswerStillEndsLoadingAndOpensTheMenu()
+        {
+            Engine.OnSceneLoad = BuildMenu;
+            host.Answers.Remove("GetGSetups");
+            new GameObject("Splash").AddComponent<SplashScene>().splashes.Add(new SplashInstance { duration = 1f });
+            host.Global();
+            host.Until(() => SceneManager.GetActiveScene().name == Constants.MenuScene && GLOBAL.Instance.setupsLoaded && !GLOBAL.Loading);
+
+            Assert.Null(GLOBAL.Instance.lbConfigs);
+            Assert.Equal(5, SessionsController.Instance.sessions.Count);
+            Host.NoExceptions();
+        }
+
+        [Fact]
         public void OldVersionShowsUpdateDialogAndStopsLoading()
         {
             Program.NoConnectionPrefab();

@@ -391,7 +391,7 @@ namespace Galranix
             }
         }
 
-        private static bool isCellValuesEnabled = true;
+        private static bool isCellValuesEnabled { get { return PlayerPrefs.GetInt(Constants.PP_CellValues, 1) == 1; } }
 
         public void OnPointerClick(PointerEventData data)
         {

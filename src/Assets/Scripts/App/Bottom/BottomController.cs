@@ -31,6 +31,7 @@ public class BottomController : MonoBehaviour{
       menuAnimation = this.GetComponent<Animator>();
     }
     public void OpenModule(string module){
+        if(currentModule != null) currentModule.gameObject.SetActive(false);
         Clear(mainModuleParent);
         Clear(bottomExtraParent);
 
