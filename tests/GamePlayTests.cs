@@ -365,6 +365,11 @@ namespace Galranix.Tests
             GameOver.Show(new gameInstance { _id = "g10", winner = "p2", reason = "lostTimeLimit", challenger = bob, oponent = alice });
             Assert.Equal(new[] { "Alice", "0", "Time is up" }, new[] { ((UserFrame)Host.Get(shown, "myUser")).username.text, shown.coinsGet.text, shown.reason.text });
             Assert.True(shown.transform.Find("Lost").gameObject.activeSelf);
+
+            GameOver.Show(SessionsController.Instance.sessions.Single(g => g._id == "g5")); // as the server listed it: no medals
+            Assert.Equal(new[] { "Alice", "Bob", "+30", "+30", "0" }, new[] { ((UserFrame)Host.Get(shown, "myUser")).username.text,
+                ((UserFrame)Host.Get(shown, "oponent")).username.text, shown.coinsGet.text, shown.powerGet.text, shown.GoodMove.text });
+            Assert.True(shown.transform.Find("Won").gameObject.activeSelf);
             Host.NoExceptions();
         }
 

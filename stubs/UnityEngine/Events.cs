@@ -39,7 +39,7 @@ namespace UnityEngine.Events
             else if (target != null && target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false))
             {
                 target = RuntimeHelpers.GetUninitializedObject(d.Target.GetType());
-                foreach (var f in target.GetType().GetFields())
+                foreach (var f in target.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
                     f.SetValue(target, f.GetValue(d.Target) is Object v && map.TryGetValue(v, out var m) ? m : f.GetValue(d.Target));
             }
             return ReferenceEquals(target, d.Target) ? d : Delegate.CreateDelegate(d.GetType(), target, d.Method);

@@ -169,15 +169,16 @@ namespace UnityEngine
         internal static object New(Type type) => type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
             ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
 
-        /// <summary>What Unity's serializer gives a fresh component: no null strings, lists, arrays, events or serializable objects.</summary>
+        /// <summary>What Unity's serializer gives a fresh component: no null strings, lists, arrays, events or serializable objects, at any depth.</summary>
         internal static void FillNulls(object target, int depth, bool strings = true)
         {
             foreach (var f in Fields(target.GetType()))
             {
                 var t = f.FieldType;
-                if (f.GetValue(target) != null || typeof(Object).IsAssignableFrom(t) || t.IsValueType || !strings && t == typeof(string)) continue;
-                object value = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : depth < 7 ? New(t) : null;
-                if (value != null && !(value is string) && !(value is IList)) FillNulls(value, depth + 1, strings);
+                if (typeof(Object).IsAssignableFrom(t) || t.IsValueType || !strings && t == typeof(string)) continue;
+                object value = f.GetValue(target) ?? (t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : depth < 7 ? New(t) : null);
+                foreach (var item in value is IList list ? list.Cast<object>() : new[] { value })
+                    if (item != null && depth < 7 && item.GetType().IsClass && !(item is string) && !(item is Object) && !(item is IList)) FillNulls(item, depth + 1, strings);
                 f.SetValue(target, value);
             }
         }
