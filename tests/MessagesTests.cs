@@ -141,10 +141,11 @@ public class MessagesTests
     }
 
     [Fact]
-    public void ChatCompanionsShowNameLastMessageAndNewCount()
+    public void ChatCompanionsShowNameNewestMessageAndNewCount()
     {
-        var unread = new { cm_to = "p1", cm_from = "p2", cm_text = "Good game!", cm_readed = false };
-        host.Answers["getChatMessage"] = new { scriptData = new { result = new[] { unread, unread, new { cm_to = "p3", cm_from = "p1", cm_text = "Thanks", cm_readed = true } } } };
+        object Msg(string from, string to, string text, long time, bool read) => new { cm_from = from, cm_to = to, cm_text = text, cm_time = time, cm_readed = read };
+        host.Answers["getChatMessage"] = new { scriptData = new { result = new[] { Msg("p2", "p1", "Good game!", D1, false), Msg("p1", "p3", "Thanks", D1 + 1, true),
+            Msg("p2", "p1", "Rematch?", D3, false), Msg("p4", "p1", "Hi", D3 + 1, false) } } };
         host.Start();
         GameObject row = Engine.Prefab("Row"), line = Engine.Prefab("Line");
         var d = row.AddComponent<Dialog_View>();
@@ -152,14 +153,16 @@ public class MessagesTests
         Texts(d, row, "oponentName", "lastMsg");
         Texts(d, C(row, "Badge"), "amountNewMsg");
         Texts(l, line, "oponentName", "Msg", "time");
-        var menu = View<MenuChat_View>(d); host.Frames(1); // Start makes the manager
-        host.Until(() => ChatMsgManager.Instance.Companions.Count == 2);
+        var menu = View<MenuChat_View>(d);
         var person = View<PersonChat_View>(l);
-        menu.createDialogs(); host.Frames(2);
+        host.Frames(1); // their Start makes the manager, which asks for the messages
+        host.Until(() => ChatMsgManager.Instance.Companions.Count == 3);
+        host.Frames(1);
 
-        Assert.Equal(new[] { "Bob Good game! 2 True", "Carol Smith Thanks  False" }, menu.GetComponentsInChildren<Dialog_View>()
+        Assert.Equal(new[] { "Bob Rematch? 2 True", "Carol Smith Thanks  False", "Dave Hi 1 True" }, menu.GetComponentsInChildren<Dialog_View>()
             .Select(v => $"{T(v, "oponentName")} {T(v, "lastMsg")} {T(v, "amountNewMsg")} {Badge(v, "amountNewMsg")}"));
-        Assert.Equal(new[] { "Bob Good game! 2", "Carol Smith Thanks 0" }, person.GetComponentsInChildren<ChatMessage_View>().Select(v => $"{T(v, "oponentName")} {T(v, "Msg")} {T(v, "time")}"));
+        Assert.Equal(new[] { "Bob Rematch? 2", "Carol Smith Thanks 0", "Dave Hi 1" }, person.GetComponentsInChildren<ChatMessage_View>().Select(v => $"{T(v, "oponentName")} {T(v, "Msg")} {T(v, "time")}"));
+        Host.NoExceptions();
     }
 
     [Fact]

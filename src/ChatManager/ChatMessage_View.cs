@@ -16,7 +16,8 @@ namespace Galranix
         public void Init(string id)
         {
             ChatMsgManager CMM = SingltonManager<ChatMsgManager>.Instance;
-            oponentName.text = CMM.Companions[id];
+            if (CMM.Companions.ContainsKey(id))
+                oponentName.text = CMM.Companions[id];
             Msg.text = CMM.GetLastMessage(id).cm_text;
             time.text = CMM.GetAmountNewMsg(id).ToString();
         }

@@ -11,7 +11,7 @@ namespace Galranix
         public string cm_to;
         public string cm_from;
         public string cm_text;
-        public DateTime cm_time;
+        public long cm_time; // milliseconds, as knocky.time
         public bool cm_readed;
 
         public ChatMessage()

@@ -13,6 +13,16 @@ namespace Galranix
             createDialogs();
         }
 
+        void OnEnable()
+        {
+            ChatMsgManager.onChanged += createDialogs;
+        }
+
+        void OnDisable()
+        {
+            ChatMsgManager.onChanged -= createDialogs;
+        }
+
         void Update()
         {
 

@@ -14,6 +14,16 @@ namespace Galranix
             createMessage();
         }
 
+        void OnEnable()
+        {
+            ChatMsgManager.onChanged += createMessage;
+        }
+
+        void OnDisable()
+        {
+            ChatMsgManager.onChanged -= createMessage;
+        }
+
         public void createMessage()
         {
             ClearSessionsField();

@@ -11,13 +11,15 @@ namespace Galranix
         /// </summary>
         public Dictionary<string, string> Companions;
 
+        /// <summary>Messages or a companion's name arrived</summary>
+        public static Action onChanged;
+
 		private List<ChatMessage> allMessages = new List<ChatMessage> ();
 
 
 		public override void Init()
 		{
 			Companions = new Dictionary<string, string> ();
-			LoadFakeMessages ();
 			LoadMessages ();
 		}
 
@@ -34,6 +36,7 @@ namespace Galranix
 			{
 				LoadCompanionName (id);
 			}
+			if (onChanged != null) onChanged();
 		}
 
         public void LoadFakeMessages()
@@ -51,6 +54,7 @@ namespace Galranix
 			GLOBAL.Instance.currentServer.GetExtra (id, (ExtraInfo ei) => 
 				{
 					Companions[id] = ei.displayName;
+					if (onChanged != null) onChanged();
 				});
 		}
 
