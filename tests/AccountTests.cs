@@ -47,9 +47,6 @@ public class AccountTests : IDisposable
             trophies = new { GoodGamer = 1 }, statistics = new { en = Stat(6, 10, 2, 1, 1, 40, 300), ru = Stat(1, 4, 3, 0, 0, 55, 250) } }));
         players["p3"] = Player("p3", "Eve", true);
         players["p4"] = Player("p4", "Dana", false);
-        JObject sets = (JObject)((JObject)host.Answers[".GetPropertySetRequest"])["propertySet"], ru = (JObject)sets["en"].DeepClone();
-        ru.Merge(JObject.FromObject(new { _id = "ru", order = 1 }));
-        sets["ru"] = ru;
         Account["scriptData"]["vg"] = JObject.FromObject(new { voc = (Now + 37800) * 1000, frame_gold = (Now + 181800) * 1000, frame_silver = (Now - 3600) * 1000 });
         host.Answers["GetSomeData"] = On(r => new { scriptData = new { @object = players[(string)r["objectId"]] } });
         host.Answers["FindByName"] = On(r => new { scriptData = new { opponents = players.Values.Where(p => ((string)p["displayName"]).StartsWith((string)r["name"])) } });

@@ -214,14 +214,17 @@ namespace Galranix.Tests
             Host.NoExceptions();
         }
 
-        [Fact]
-        public void TutorialPlaysItsStepsInOrderOnTheFakeGameAndReportsStartAndEnd()
+        [Theory]
+        [InlineData("en-US", "en", "HEART", "PLATE", "W_5_2")]
+        [InlineData("ru-RU", "ru", "БЛУЗА", "ШТУКА", "А_6_4")]
+        public void TutorialPlaysItsStepsInOrderOnTheFakeGameAndReportsStartAndEnd(string ui, string lang, string horizontal, string vertical, string firstDrop)
         {
             Step(0, "Registered");
             Step(1, "onGameScene", s => s.SetupFakeGame);
             Step(2, null, s => () => s.SetLetter(0));
             host.Start();
             PlayerPrefs.SetInt("tutorStep", 3); // finished once, replayed from the settings
+            UserManager.ChangeUILanguage(ui);
             Assert.True(Tutorial.Instance.TutorialFinished);
             Func<string> step = () => Tutorial.Instance.GetComponentInChildren<TutorialStage>().key;
 
@@ -239,15 +242,15 @@ namespace Galranix.Tests
             Assert.Equal(Constants.GameScene, SceneManager.GetActiveScene().name);
             gameInstance game = SessionsController.Instance.currentGame;
             string[,] board = game.gameData.Cells;
-            Assert.Equal(("Tutorial", "en", "Tutorial"), (game._id, game.lang, game.oponent.icon));
+            Assert.Equal(("Tutorial", lang, "Tutorial"), (game._id, game.lang, game.oponent.icon));
             Assert.True(game.MyMove);
-            Assert.Equal("HEART", string.Concat(Enumerable.Range(3, 5).Select(c => board[5, c])));
-            Assert.Equal("PLATE", string.Concat(Enumerable.Range(3, 5).Select(r => board[r, 5])));
+            Assert.Equal(horizontal, string.Concat(Enumerable.Range(3, 5).Select(c => board[5, c])));
+            Assert.Equal(vertical, string.Concat(Enumerable.Range(3, 5).Select(r => board[r, 5])));
 
             Tutorial.ActionTutorial("onGameScene"); // as the game screen says when it starts
             host.Frames(1);
-            Assert.Equal("W_5_2", step()); // drop the first letter at row 5, column 2
-            Tutorial.ActionTutorial("W_5_2");
+            Assert.Equal(firstDrop, step()); // drop the first letter at its row and column
+            Tutorial.ActionTutorial(firstDrop);
             host.Frames(1);
             Assert.True(Tutorial.Instance.TutorialFinished);
             Assert.Equal(3, PlayerPrefs.GetInt("tutorStep"));
@@ -264,7 +267,8 @@ namespace Galranix.Tests
             }
             string[] words = config.firstSetOfWords.Select(w => w.wordString).Concat(new[] { config.horizontalWord, config.verticalWord }).ToArray();
             Dictionary<string, bool> found = new Dictionary<string, bool>();
-            DBManager.InitDB("en");
+            Assert.Contains(lang, GLOBAL.Instance.langsList); // its game's alphabet and bonuses
+            DBManager.InitDB(lang);
             foreach (string word in words) DBManager.CheckWord(word, (ok, w) => found[word] = ok);
             host.Until(() => { Thread.Sleep(10); return found.Count == words.Length; }); // the look-ups run on their own thread
             Assert.All(found.Values, ok => Assert.True(ok));

@@ -152,11 +152,12 @@ namespace Galranix.Tests
             Assert.Equal("random en 0", $"{asked["queryType"]} {asked["lang"]} {asked["queryValue"]}");
             Assert.Equal("Eve/Average/online, Bob/Beginner", Entries(w));
 
+            w.languageChanged("ru"); // its flag, from the server's language setups
             w.SetFieldSize(7);
             w.SetDuration(30);
             Found(w)[0].btn.onClick.Invoke();
             var create = host.Sent("CreateChallenge").Single();
-            Assert.Equal("p3 en 7 30 none", $"{create["oponentId"]} {create["lang"]} {create["fieldSize"]} {create["duration"]} {create["why"]}");
+            Assert.Equal("p3 ru 7 30 none", $"{create["oponentId"]} {create["lang"]} {create["fieldSize"]} {create["duration"]} {create["why"]}");
             host.Until(InGame);
             Assert.Equal("g11", Current._id);
             Host.NoExceptions();

@@ -50,7 +50,7 @@ namespace Galranix.Tests
             Assert.True(loadingView.OtherGraphics.activeSelf);
             Assert.Equal("Alice", UserManager.myInfo.displayName);
             Assert.Equal(500, UserManager.myInfo.currencies.coins);
-            Assert.Equal(new[] { "en" }, GLOBAL.Instance.langsList);
+            Assert.Equal(new[] { "en", "ru" }, GLOBAL.Instance.langsList);
             Assert.Equal(3, GLOBAL.Instance.medalsConfig.expStars.Count);
             Assert.Equal(5, SessionsController.Instance.sessions.Count);
             Assert.Single(KnockModule.inst.knockList);
