@@ -259,7 +259,7 @@ public class AccountTests : IDisposable
         UserProfile_view.ShowProfile("p2"); host.Frames(3);
         var view = UserProfile_view.instance;
         UserInfoStats s = view.currentUserShow, me = view.myInfo, op = view.oponentInfo;
-        Assert.Equal(new[] { "Bob B.", "Good", "14", "50%" }, Texts(s.usernameTxt, s.playerLevelTxt, s.gamesAmountTxt, s.winsShare));
+        Assert.Equal(new[] { "Bob B.", "Good" }, Texts(s.usernameTxt, s.playerLevelTxt)); // its statistics: Statistics_AllLanguagesOrOne
         Assert.Equal("<color=#13618d>Last seen</color>\n" + DateTimeOffset.FromUnixTimeMilliseconds(1764990000000).LocalDateTime.ToString("dd.MM.yyyy - HH:mm"), s.lastVisitTime.text);
         Assert.Equal(new[] { "2", "1", "0", "1" }, Texts(s.wins5.amountTxt, s.tactic.amountTxt, s.wins25.amountTxt, s.goodPlayer.amountTxt));
         Assert.Equal(new[] { s.wins5.activeSprite, s.wins25.greySprite }, new[] { s.wins5.icon.sprite, s.wins25.icon.sprite });

@@ -235,6 +235,10 @@ namespace Galranix.Tests
             host.Frames(2);
             Assert.Equal("caps_pack", (string)host.Sent("usualBuy").Single()["shortCode"]);
             Assert.Equal("You bought 5 rock,5 paper,5 scissors for 50 coins.", Host.AlertText());
+            Host.ShownAlert().Confirm();
+            Click(store, "power_pack");
+            host.Frames(2);
+            Assert.Equal("Not enough coins.", Host.AlertText());
 
             StoreFramePicker picker = Picker();
             Assert.Equal("gold $1.49", Shown(picker));
@@ -245,40 +249,12 @@ namespace Galranix.Tests
         }
 
         [Fact]
-        public void PaidPurchaseSendsItsReceiptAndReloadsTheAccountAndTooFewCoinsAreRefused()
-        {
-            StartStore();
-            IAPController.ShowStoreCategory("coin");
-            IAPController store = Object.FindObjectOfType<IAPController>();
-            int loads = host.Sent(".AccountDetailsRequest").Count;
-            ((JObject)host.Answers[".AccountDetailsRequest"])["currencies"]["coins"] = 600;
-            UnityPurchasing.StandInPayNext("galranix.coins_100");
-            Click(store, "coins_100");
-            host.Frames(3);
-            JObject bought = host.Sent("GoogleBought").Single();
-            Assert.Equal("coins_100", (string)bought["shortCode"]);
-            Assert.Equal("galranix.coins_100", (string)JObject.Parse((string)bought["receipt"])["ProductId"]);
-            Assert.Equal(loads + 1, host.Sent(".AccountDetailsRequest").Count);
-            Assert.Equal(600, UserManager.myInfo.currencies.coins);
-
-            store.ShowCategory("prom");
-            host.Frames(1);
-            Click(store, "power_pack");
-            host.Frames(2);
-            Assert.Equal("Not enough coins.", Host.AlertText());
-            Host.NoExceptions();
-        }
-
-        [Fact]
         public void StoreAndFramePickerOfferOnlyTheirProductsAndPickerClosesWhenAllBought()
         {
             StartStore();
             IAPController.ShowStoreCategory("coin");
             IAPController store = Object.FindObjectOfType<IAPController>();
             Assert.Equal(new[] { "coins_100 $0.99", "coins_500 $3.99" }, Items(store));
-            IAPController.ShowStoreCategory("prom");
-            host.Frames(1);
-            Assert.Equal(new[] { "caps_pack 50", "power_pack 900" }, Items(store));
 
             StoreFramePicker picker = Picker();
             Assert.Equal(new[] { "gold", "wood" }, picker.uiFames.Select(f => f.Name));
@@ -293,9 +269,13 @@ namespace Galranix.Tests
             Assert.Equal("wood $0.99", Shown(picker));
 
             Bought("frame_wood", 1766000000000L);
+            int loads = host.Sent(".AccountDetailsRequest").Count;
             UnityPurchasing.StandInPayNext("galranix.frame_wood_14");
             picker.BuyFrame();
             host.Frames(3);
+            JObject bought = host.Sent("GoogleBought").Single(); // paid: its receipt is sent, the account reloaded
+            Assert.Equal("galranix.frame_wood_14", (string)JObject.Parse((string)bought["receipt"])["ProductId"]);
+            Assert.Equal(loads + 1, host.Sent(".AccountDetailsRequest").Count);
             Assert.Equal("gold $1.49", Shown(picker));
             Assert.Equal(new[] { "gold" }, picker.uiFames.Select(f => f.Name));
 

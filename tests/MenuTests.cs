@@ -280,19 +280,24 @@ namespace Galranix.Tests
         {
             host.Global();
             Host.AlertPrefab();
+            Bottom();
             List<string> done = new List<string>();
             Alert.ShowAlert("Menu/ConfirmQuit", true, AlertButton.TWO_BUTTONS, () => done.Add("yes"), () => done.Add("no"));
-            Alert.ShowAlert("Plain words", false);
-            Assert.Equal(Quit, Host.AlertText());
-            Assert.Equal(3, AlertColour());
-            Assert.True(DeclineShown());
-            Press("declineBTN");
-            Assert.Equal("Plain words", Host.AlertText());
-            Assert.Equal(0, AlertColour());
-            Assert.False(DeclineShown());
-            Press("confirmBTN");
-            Assert.Null(Host.AlertText());
+            Alert.ShowAlert("Low", false, 1);
+            Alert.ShowAlert("Loud", false, 9);
+            Alert.ShowAlert("Middle", false, AlertButton.YES_NO);
+            Alert.ShowAlert("Low", false, 1);
+            List<(string, int, bool)> shown = new List<(string, int, bool)>();
+            while (Host.AlertText() != null)
+            {
+                shown.Add((Host.AlertText(), AlertColour(), DeclineShown()));
+                Press(shown.Count == 1 ? "declineBTN" : "confirmBTN");
+            }
+            Assert.Equal(new[] { (Quit, 3, true), ("Loud", 3, false), ("Middle", 2, false), ("Low", 1, false) }, shown); // waiting ones loudest first, each once
             Assert.Equal(new[] { "no" }, done);
+            Assert.True(GLOBAL.Instance.IsNoDialogsInStack());
+            Escape();
+            Assert.Equal(Quit, Host.AlertText());
 
             FAQManager faq = Host.Add<FAQManager>(host.Canvas.transform, "FAQ");
             FaqBtnsViewer question = Host.Add<FaqBtnsViewer>(faq.transform, "Q2");
@@ -309,30 +314,6 @@ namespace Galranix.Tests
             Assert.Equal(new[] { false, true }, answers.Select(a => a.gameObject.activeSelf));
             question.OpenMyAnswer();
             Assert.Equal(new[] { false, false }, answers.Select(a => a.gameObject.activeSelf));
-            Host.NoExceptions();
-        }
-
-        [Fact]
-        public void WaitingAlertsShowLoudestFirstOnceEachThenLeaveTheStack()
-        {
-            host.Global();
-            Host.AlertPrefab();
-            Bottom();
-            Alert.ShowAlert("First", false);
-            Alert.ShowAlert("Low", false, 1);
-            Alert.ShowAlert("Loud", false, 9);
-            Alert.ShowAlert("Middle", false, AlertButton.YES_NO);
-            Alert.ShowAlert("Low", false, 1);
-            List<(string, int)> shown = new List<(string, int)>();
-            while (Host.AlertText() != null)
-            {
-                shown.Add((Host.AlertText(), AlertColour()));
-                Press("confirmBTN");
-            }
-            Assert.Equal(new[] { ("First", 0), ("Loud", 3), ("Middle", 2), ("Low", 1) }, shown);
-            Assert.True(GLOBAL.Instance.IsNoDialogsInStack());
-            Escape();
-            Assert.Equal(Quit, Host.AlertText());
             Host.NoExceptions();
         }
 

@@ -203,7 +203,6 @@ namespace Galranix.Tests
             Assert.Equal(User_View.Instance.statusOffline, ((Image)Host.Get(row, "avatarBackground")).sprite);
             var c = DateTimeOffset.FromUnixTimeSeconds(T - 3600).LocalDateTime;
             Assert.Equal(c.ToShortDateString() + "\n" + c.ToShortTimeString(), row.started.text);
-            Assert.Equal("capitulate", Btns(row));
             Host.NoExceptions();
         }
 

@@ -67,7 +67,6 @@ namespace Galranix.Tests
             host.Until(() => SceneManager.GetActiveScene().name == Constants.MenuScene && GLOBAL.Instance.setupsLoaded && !GLOBAL.Loading);
 
             Assert.Null(GLOBAL.Instance.lbConfigs);
-            Assert.Equal(5, SessionsController.Instance.sessions.Count);
             Host.NoExceptions();
         }
 

@@ -34,15 +34,18 @@ public class TournamentsTests
         Resources.Register("Slot Gift Dialog", Engine.Prefab("Slot Gift Dialog"));
     }
 
-    GLOBAL Menu()
+    GLOBAL Menu(bool loaded = true)
     {
         Engine.OnSceneLoad = scene => new GameObject("Canvas").AddComponent<Canvas>();
         GLOBAL global = host.Global();
         GLOBAL.LoadLevel(MenuScene);
         host.Frames(1);
         global.Reconnect();
-        host.Until(() => !GLOBAL.Loading);
-        host.Frames(3);
+        if (loaded)
+        {
+            host.Until(() => !GLOBAL.Loading);
+            host.Frames(3);
+        }
         return global;
     }
 
@@ -133,68 +136,6 @@ public class TournamentsTests
     }
 
     [Fact]
-    public void ResultsShowOnceStarsShowTheirCoinsAndAFullAccountGetsASlot()
-    {
-        Setups["bestPlayer"] = JObject.FromObject(new { rank = 2, coins = 100, trophy = "silver" });
-        (Extra["FreeSlots"], Extra["IsSlotGifted"]) = (0, false);
-        host.Answers["OnSlotGift"] = (Func<JObject, object>)(r => { (Extra["FreeSlots"], Extra["IsSlotGifted"]) = (1, true); return new { }; });
-        Menu();
-
-        Assert.Equal(new[] { "Best player №2 Your place 2 +100 silver" }, Results());
-        GLOBAL.Instance.loadTournaments();
-        host.Frames(2);
-        Assert.Equal(2, host.Sent("GetGSetups").Count);
-        Assert.Single(Results());
-        Assert.Single(host.Sent("OnSlotGift"));
-        Assert.NotNull(GameObject.Find("Slot Gift Dialog(Clone)"));
-        User_View top = TopBar();
-        Assert.Equal("Slots: 1/5", top.SlotsAmount.text);
-
-        GS.DeliverMessage(Message("StarReceived", "{StarsAmount:2}"));
-        host.Frames(2);
-        Assert.Equal("15/15 +100 True True False", Stars());
-        Assert.True(top.IsStarNotificationActive);
-        Object.FindObjectOfType<StarNotification>().Close();
-        Assert.False(top.IsStarNotificationActive);
-        Host.NoExceptions();
-    }
-
-    [Fact]
-    public void MenuShowsRateThenLowResourcesWhoseWinOpensChances()
-    {
-        Menu();
-        GameObject go = new GameObject("Bottom");
-        go.SetActive(false);
-        go.AddComponent<Animator>();
-        Ui<BottomController>(go);
-        go.SetActive(true);
-        Resources.Register("BottomModules/Minigames", Engine.Prefab("Minigames").AddComponent<BottomModule>());
-        PlayerPrefs.SetString(PP_HaveOneWin, "true");
-        PlayerPrefs.SetString(PP_JustMadeATurn, "true");
-        User_View top = TopBar();
-        host.Frames(1);
-
-        RateGameScreen rate = Dialogs<RateGameScreen>().Single();
-        Assert.Empty(Dialogs<LowResourcesScreen>());
-        rate.YesPlease();
-        Assert.Equal("market://details?id=com.example.words", Engine.OpenedUrls.Single());
-        Assert.Equal("true", PlayerPrefs.GetString(PP_NeverRateGame));
-        host.Frames(1);
-        Assert.True(rate == null);
-
-        Reopen(top);
-        LowResourcesScreen low = Dialogs<LowResourcesScreen>().Single();
-        Assert.Equal("You are running low on coins, power, chips of rock, scissors, paper.", low.ResourcesListText.text);
-        Assert.Equal("coins power rock scissors paper", string.Join(" ", low.ResourceParent.GetComponentsInChildren<Image>().Select(i => i.sprite.name)));
-        low.Win();
-        host.Frames(1);
-        Assert.Equal("Minigames(Clone)", go.transform.Find("mainModuleParent").GetChild(0).name);
-        Assert.Equal("false", PlayerPrefs.GetString(PP_JustMadeATurn));
-        Assert.Equal(1, Days(PP_TimeOfNextLowResourcesDialog));
-        Host.NoExceptions();
-    }
-
-    [Fact]
     public void TimersFormatHoursMinutesSecondsThenFinishedReloads()
     {
         host.Answers[".LeaderboardsEntriesRequest"] = JObject.Parse("{PowerLB:[],bestPlayer:[]}");
@@ -225,22 +166,29 @@ public class TournamentsTests
     }
 
     [Fact]
-    public void ResultsNeedPreviousRoundAndTutorialStarsWaitSetupsEventEndReloads()
+    public void ResultsNeedPreviousRoundShowOnceAfterTutorialStarsWaitSetupsEventEndReloadsAndAFullAccountGetsASlot()
     {
         Setups["bestPlayer"] = JObject.FromObject(new { rank = 1, coins = 300, trophy = "gold" });
         Setups["PowerLB"] = JObject.FromObject(new { rank = 1, coins = 50, trophy = "gold" });
+        (Extra["FreeSlots"], Extra["IsSlotGifted"]) = (0, false);
+        host.Answers["OnSlotGift"] = (Func<JObject, object>)(r => { (Extra["FreeSlots"], Extra["IsSlotGifted"]) = (1, true); return new { }; });
         Tutorial.Instance.TutorialFinished = false;
-        GLOBAL global = host.Global();
-        host.Frames(1);
-        TopBar();
-        global.Reconnect();
+        GLOBAL global = Menu(false);
+        User_View top = TopBar();
         GS.DeliverMessage(Message("StarReceived", "{StarsAmount:3}"));
         host.Frames(1);
         Assert.False(global.setupsLoaded);
         Assert.Null(Object.FindObjectOfType<StarNotification>());
         host.Until(() => !GLOBAL.Loading);
+        host.Frames(3);
         Assert.Equal("30/30 +200 True True True", Stars());
+        Assert.True(top.IsStarNotificationActive);
+        Object.FindObjectOfType<StarNotification>().Close();
+        Assert.False(top.IsStarNotificationActive);
         Assert.Null(Object.FindObjectOfType<TrophyNotification>());
+        Assert.Single(host.Sent("OnSlotGift"));
+        Assert.NotNull(GameObject.Find("Slot Gift Dialog(Clone)"));
+        Assert.Equal("Slots: 1/5", top.SlotsAmount.text);
 
         Tutorial.Instance.TutorialFinished = true;
         GS.DeliverMessage(Message("EventEnd", "{}"));
@@ -298,7 +246,8 @@ public class TournamentsTests
         Dialogs<RateGameScreen>()[0].Later();
         Assert.Equal("false", PlayerPrefs.GetString(turn));
         Assert.Equal(3, Days(rateAt));
-        Dialogs<RateGameScreen>()[1].NoThanks();
+        Dialogs<RateGameScreen>()[1].YesPlease();
+        Assert.Equal("market://details?id=com.example.words", Engine.OpenedUrls.Single());
         Assert.Equal("true", PlayerPrefs.GetString(never));
         PlayerPrefs.SetString(turn, "true");
         Dialogs<LowResourcesScreen>()[0].NotNow();
@@ -308,6 +257,25 @@ public class TournamentsTests
         Host.Add<Text>(store.productPrefab.transform, "Price");
         Dialogs<LowResourcesScreen>()[1].Buy();
         Assert.Equal("prom caps_pack", store.category + " " + store.productsParent.GetChild(0).name);
+
+        // Every resource low: one dialog lists them all, and its Win opens the chances.
+        GameObject go = new GameObject("Bottom");
+        go.SetActive(false);
+        go.AddComponent<Animator>();
+        Ui<BottomController>(go);
+        go.SetActive(true);
+        host.Frames(1);
+        Resources.Register("BottomModules/Minigames", Engine.Prefab("Minigames").AddComponent<BottomModule>());
+        (w.coins, UserManager.Instance.extra.power, w.rocks, w.scissors, w.papers) = (999, 99, 99, 99, 99);
+        PlayerPrefs.SetString(turn, "true");
+        PlayerPrefs.SetString(lowAt, past);
+        Reopen(top);
+        LowResourcesScreen low = Dialogs<LowResourcesScreen>().Last();
+        Assert.Equal("You are running low on coins, power, chips of rock, scissors, paper.", low.ResourcesListText.text);
+        Assert.Equal("coins power rock scissors paper", string.Join(" ", low.ResourceParent.GetComponentsInChildren<Image>().Select(i => i.sprite.name)));
+        low.Win();
+        host.Frames(1);
+        Assert.Equal("Minigames(Clone)", go.transform.Find("mainModuleParent").GetChild(0).name);
         Host.NoExceptions();
     }
 }

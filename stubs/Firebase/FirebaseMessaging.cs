@@ -1,4 +1,4 @@
-// Stand-in for Firebase Cloud Messaging (Firebase.Messaging): a plain push stand-in, the host's part delivers messages and tokens.
+// Stand-in for Firebase Cloud Messaging (Firebase.Messaging): a plain push stand-in, the host's part delivers messages.
 using System;
 using System.Collections.Generic;
 
@@ -20,7 +20,6 @@ namespace Firebase.Messaging
     public class TokenReceivedEventArgs : EventArgs
     {
         public string Token { get; }
-        public TokenReceivedEventArgs(string token) { Token = token; }
     }
 
     public static class FirebaseMessaging
@@ -34,9 +33,6 @@ namespace Firebase.Messaging
             var message = new FirebaseMessage { From = from, MessageId = messageId ?? Guid.NewGuid().ToString("N"), Data = new Dictionary<string, string>(data ?? new Dictionary<string, string>()) };
             MessageReceived?.Invoke(null, new MessageReceivedEventArgs(message));
         }
-
-        /// <summary>Host-only: delivers a registration token to the subscribers.</summary>
-        public static void StandInDeliverToken(string token) => TokenReceived?.Invoke(null, new TokenReceivedEventArgs(token));
 
         /// <summary>Host-only: removes every subscriber.</summary>
         public static void StandInReset()

@@ -26,7 +26,7 @@ namespace UnityEngine
         public static bool MouseButtonHeld;
         public static readonly List<string> OpenedUrls = new List<string>();
         public static bool QuitRequested;
-        /// <summary>Exceptions thrown by scripts during lifecycle calls, coroutines and invokes (Unity logs and goes on).</summary>
+        /// <summary>Exceptions thrown by scripts during lifecycle calls and coroutines (Unity logs and goes on).</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
 
         internal static float time;
@@ -36,7 +36,6 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> live = new List<MonoBehaviour>();
         internal static readonly List<MonoBehaviour> pendingStart = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        internal static readonly List<(MonoBehaviour owner, string method, float due)> invokes = new List<(MonoBehaviour, string, float)>();
         internal static readonly List<(Object target, float due)> pendingDestroy = new List<(Object, float)>();
         internal static string pendingScene, activeScene = "";
         internal static readonly HashSet<KeyCode> keysNext = new HashSet<KeyCode>(), keysNow = new HashSet<KeyCode>();
@@ -83,11 +82,6 @@ namespace UnityEngine
                 foreach (var c in coroutines.ToArray())
                     if (!c.done && c.Ready) c.Step();
                 coroutines.RemoveAll(c => c.done);
-                foreach (var inv in invokes.Where(i => i.due <= time + 1e-4f).ToArray())
-                {
-                    invokes.Remove(inv);
-                    if (inv.owner) Call(inv.owner, inv.method);
-                }
                 foreach (var p in pendingDestroy.Where(p => p.due <= time + 1e-4f).ToArray())
                 {
                     pendingDestroy.Remove(p);
@@ -122,7 +116,7 @@ namespace UnityEngine
         {
             foreach (var go in objects.Concat(assets).ToArray()) go.MarkDestroyed();
             objects.Clear(); assets.Clear(); live.Clear(); pendingStart.Clear(); coroutines.Clear();
-            invokes.Clear(); pendingDestroy.Clear(); keysNext.Clear(); keysNow.Clear(); Exceptions.Clear();
+            pendingDestroy.Clear(); keysNext.Clear(); keysNow.Clear(); Exceptions.Clear();
             Resources.Clear();
             PlayerPrefs.Clear();
             time = 0; frame = 0;
@@ -176,7 +170,6 @@ namespace UnityEngine
         {
             live.Remove(b);
             pendingStart.Remove(b);
-            invokes.RemoveAll(i => ReferenceEquals(i.owner, b));
             foreach (var c in coroutines) if (ReferenceEquals(c.owner, b)) c.done = true;
         }
 

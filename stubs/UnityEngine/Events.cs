@@ -17,8 +17,6 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> persistent = new List<Delegate>();
         internal readonly List<Delegate> runtime = new List<Delegate>();
 
-        public void RemoveAllListeners() => runtime.Clear();
-
         internal void Raise(Action<Delegate> call)
         {
             foreach (var d in persistent.Concat(runtime).ToArray())
@@ -50,15 +48,12 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => runtime.Add(call);
-        public void RemoveListener(UnityAction call) => runtime.Remove(call);
         public void Invoke() => Raise(d => ((UnityAction)d)());
     }
 
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0> call) => runtime.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => runtime.Remove(call);
         public void Invoke(T0 arg0) => Raise(d => ((UnityAction<T0>)d)(arg0));
     }
 }

@@ -95,13 +95,9 @@ namespace UnityEngine
     /// <summary>No sound: the state that a player would have.</summary>
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
         public bool mute;
-        public float volume = 1;
-        public bool isPlaying { get; private set; }
 
-        public void Play() => isPlaying = clip != null;
-        public void Stop() => isPlaying = false;
+        public void Stop() { }
         /// <summary>Host-only: the clips given to PlayOneShot, in order (nothing is heard here).</summary>
         public readonly List<AudioClip> OneShots = new List<AudioClip>();
         public void PlayOneShot(AudioClip clip) { if (clip != null) OneShots.Add(clip); }
@@ -117,12 +113,6 @@ namespace UnityEngine
     public sealed class HeaderAttribute : Attribute
     {
         public HeaderAttribute(string header) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class RangeAttribute : Attribute
-    {
-        public RangeAttribute(float min, float max) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.MonoBehaviour (life cycle, coroutines, Invoke) and the yield instructions (Unity is not rebuilt here).
+// Stand-in for Unity's UnityEngine.MonoBehaviour (life cycle, coroutines) and the yield instructions (Unity is not rebuilt here).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -84,8 +84,8 @@ namespace UnityEngine
                 if (ReferenceEquals(c.owner, this) && match(c)) c.done = true;
         }
 
-        public void Invoke(string methodName, float time) => Engine.invokes.Add((this, methodName, Engine.time + time));
-        public void CancelInvoke() => Engine.invokes.RemoveAll(i => ReferenceEquals(i.owner, this));
+        /// <summary>Nothing here schedules an Invoke, so there is nothing to cancel.</summary>
+        public void CancelInvoke() { }
     }
 
     public class YieldInstruction { }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Resources, TextAsset and ScriptableObject (Unity is not rebuilt here).
+// Stand-in for Unity's UnityEngine.Resources and ScriptableObject (Unity is not rebuilt here).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,8 +52,6 @@ namespace UnityEngine
                 asset = ScriptableObject.CreateInstance(type);
                 JsonUtility.FromJsonOverwrite(File.ReadAllText(full + ".json"), asset);
             }
-            else if (type.IsAssignableFrom(typeof(TextAsset)) && file != null)
-                asset = new TextAsset(File.ReadAllBytes(file));
             else if (type == typeof(Texture2D) || type == typeof(Sprite))
             {
                 var texture = new Texture2D(2, 2);
@@ -66,13 +64,6 @@ namespace UnityEngine
             if (asset != null) asset.name = name;
             return asset;
         }
-    }
-
-    public class TextAsset : Object
-    {
-        public readonly byte[] bytes;
-        public TextAsset(byte[] bytes) => this.bytes = bytes;
-        public string text => new StreamReader(new MemoryStream(bytes)).ReadToEnd();
     }
 
     public class ScriptableObject : Object

@@ -4,12 +4,11 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
     }
 
     public static class SceneManager
     {
-        public static Scene GetActiveScene() => new Scene { name = Engine.activeScene, buildIndex = Engine.Scenes.IndexOf(Engine.activeScene) };
+        public static Scene GetActiveScene() => new Scene { name = Engine.activeScene };
 
         /// <summary>Loads at the end of the frame: what DontDestroyOnLoad did not keep is destroyed, then the host builds the scene.</summary>
         public static void LoadScene(string sceneName) => Engine.pendingScene = sceneName;

@@ -123,7 +123,6 @@ namespace UnityEngine
             return t;
         }
 
-        public int GetSiblingIndex() => parentValue?.children.IndexOf(this) ?? 0;
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 

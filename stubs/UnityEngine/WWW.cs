@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -57,7 +56,6 @@ namespace UnityEngine
         /// <summary>Null on success (or while not done), the reason otherwise.</summary>
         public string error => isDone ? failure : null;
         public byte[] bytes => isDone && data != null ? data : new byte[0];
-        public string text => new StreamReader(new MemoryStream(bytes), Encoding.UTF8).ReadToEnd();
 
         /// <summary>A new texture of the downloaded image (8x8 when it isn't one).</summary>
         public Texture2D texture
