@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine.Events
@@ -37,7 +38,7 @@ namespace UnityEngine.Events
             else if (target != null && target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false))
             {
                 target = RuntimeHelpers.GetUninitializedObject(d.Target.GetType());
-                foreach (var f in target.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+                foreach (var f in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
                     f.SetValue(target, f.GetValue(d.Target) is Object v && map.TryGetValue(v, out var m) ? m : f.GetValue(d.Target));
             }
             return ReferenceEquals(target, d.Target) ? d : Delegate.CreateDelegate(d.GetType(), target, d.Method);
