@@ -25,7 +25,7 @@ namespace Galranix.Tests
         static readonly Dictionary<string, string> Prices = new Dictionary<string, string>
         {
             ["coins_100"] = "$0.99", ["coins_500"] = "$3.99", ["frame_gold_14"] = "$1.49", ["frame_gold_28"] = "$2.49",
-            ["frame_silver_14"] = "$1.99", ["frame_silver_28"] = "$2.99", ["frame_wood_14"] = "$0.99", ["frame_wood_28"] = "$1.79",
+            ["frame_silver_14"] = "$1.99", ["frame_silver_28"] = "$2.99", ["frame_wood_14"] = "$0.99", ["frame_wood_28"] = "$1.79", ["frame_bronze_28"] = "$1.29",
         };
 
         // The chances module as BottomController opens it; its caps game opens the give-away prefab.
@@ -74,7 +74,7 @@ namespace Galranix.Tests
             Resources.Register("AlertManager", a);
         }
 
-        // Products in two categories and frames for 14 and 28 days; silver is bought, wood has expired.
+        // Products in two categories and frames for 14 and 28 days; silver and bronze (28 days only) are bought, wood has expired.
         void StartStore()
         {
             var goods = Prices.Keys.Select(id => new { _id = id, category = id.StartsWith("coins") ? "coin" : "frame", googleKey = "galranix." + id, cost = 0 })
@@ -85,6 +85,7 @@ namespace Galranix.Tests
                 });
             host.Answers["GetVGoods"] = new { scriptData = new { goods } };
             Bought("frame_silver", 1766000000000L);
+            Bought("frame_bronze", 1766000000000L);
             Bought("frame_wood", 1764000000000L);
             foreach (var price in Prices) UnityPurchasing.StandInPrices["galranix." + price.Key] = price.Value;
             host.Answers["usualBuy"] = (Func<JObject, object>)(r => (string)r["shortCode"] == "power_pack" ? new { error = new { coins = "NOT_ENOUGH" } } : new { scriptData = new { } });
@@ -240,8 +241,13 @@ namespace Galranix.Tests
             host.Frames(2);
             Assert.Equal("Not enough coins.", Host.AlertText());
 
+            UserManager.myInfo.virtualGoods.Remove("frame_bronze");
             StoreFramePicker picker = Picker();
             Assert.Equal("gold $1.49", Shown(picker));
+            picker.PreviousFrame(); // bronze has no 14 days: its 28 days are shown
+            Assert.Equal("bronze $1.29", Shown(picker));
+            picker.NextFrame();
+            Assert.Equal("gold $2.49", Shown(picker));
             picker.BuyFrame();
             host.Frames(3);
             Assert.Empty(host.Sent("GoogleBought"));

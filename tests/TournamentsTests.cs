@@ -162,6 +162,10 @@ public class TournamentsTests
         GLOBAL.Instance.lbConfigs.Remove("PowerLB");
         top.UpdateTimers();
         Assert.Equal("¥ 1", top.powerTxt.text + " " + top.powerImage.fillAmount);
+        GLOBAL.Instance.lbConfigs = null; // the top bar opens before the tournaments are loaded
+        Reopen(top);
+        host.Frames(11);
+        Assert.Equal("¥ 1", top.powerTxt.text + " " + top.powerImage.fillAmount);
         Host.NoExceptions();
     }
 

@@ -344,6 +344,7 @@ namespace Galranix
         }
 
 		public void UpdateTimers(){
+			if (GLOBAL.Instance.lbConfigs == null) return;
 			if (GLOBAL.Instance.lbConfigs.ContainsKey ("PowerLB")) {
                 float timer = GLOBAL.Instance.lbConfigs["PowerLB"].expiresAt - GLOBAL.CurrentTimeSeconds * 1000;
                 if (timer > 0)

@@ -156,6 +156,10 @@ public class StoreFramePicker : MonoBehaviour
     {
         Frame currentFrame = uiFames[currentFrameIndex];
         _frameImage.sprite = Resources.Load<Sprite>("Iap/frames/" + currentFrame.Name);
+        if (!currentFrame.DurationsAvailable.Contains(currentActiveToggle))
+        {
+            currentActiveToggle = currentFrame.DurationsAvailable[0];
+        }
 
         var sparkProduct = availableFrames.Find(product => product._id == "frame_" + currentFrame.Name + "_" + currentActiveToggle);
         _framePrice.text = sparkProduct.uProduct.metadata.localizedPriceString;
