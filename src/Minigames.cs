@@ -105,7 +105,7 @@ namespace Galranix
                             {
                                 if (CurrentGame.AdditionalGamePrefab != null)
                                 {
-                                    GameObject prefabInit = Instantiate(CurrentGame.AdditionalGamePrefab, transform.root);
+                                    Instantiate(CurrentGame.AdditionalGamePrefab, transform.root);
                                 }
                                 StopVideoLoading();
                             });

@@ -432,8 +432,7 @@ namespace Galranix
             bool web = false;
             WWW www = null;
             
-            bool useCached = false;
-            useCached = File.Exists(filePath);
+            bool useCached = File.Exists(filePath);
             if(useCached) {
                 DateTime lastWriteTime = File.GetLastWriteTimeUtc(filePath);
                 DateTime curTime = DateTime.UtcNow;
@@ -443,9 +442,7 @@ namespace Galranix
             if (useCached)
             {
 
-                var fileName = filePath;
-                var fileWithPath = "file:///" + fileName;
-                www = new WWW(fileWithPath);
+                www = new WWW("file:///" + filePath);
             }
             else
             {
@@ -469,10 +466,9 @@ namespace Galranix
                 
                 if(web) {
                     // save to disk  
-                    var data = www;
                     FileInfo fileInfo = new FileInfo(filePath);
                     fileInfo.Directory.Create();
-                    File.WriteAllBytes(filePath, data.bytes);
+                    File.WriteAllBytes(filePath, www.bytes);
                 }
                 www.LoadImageIntoTexture(texture);
                 if(texture.width == 8 && texture.height == 8) {
@@ -627,7 +623,7 @@ namespace Galranix
 		}
 
 		public void GetOpponents(string lang, string type, int value, Action<List<ExtraInfo>> success, Action<string> errorResponse) {
-			LogEventRequest request = (LogEventRequest)new LogEventRequest().SetEventKey("getOpponents");
+			LogEventRequest request = new LogEventRequest().SetEventKey("getOpponents");
 			request.SetEventAttribute("queryType", type);
 			request.SetEventAttribute("lang", lang);
 			request.SetEventAttribute("queryValue", value);
@@ -665,7 +661,7 @@ namespace Galranix
 		}
 
 		public void FindByName(string _name, Action<List<ExtraInfo>> success, Action<string> errorResponse) {
-			LogEventRequest request = (LogEventRequest)new LogEventRequest().SetEventKey("FindByName");
+			LogEventRequest request = new LogEventRequest().SetEventKey("FindByName");
 			request.SetEventAttribute("name", _name);
 			request.Send(response => {
 				if(success != null) {
@@ -1072,14 +1068,14 @@ namespace Galranix
                         User_View.Instance.IsStarNotificationActive = true;
                         if(GLOBAL.Instance.setupsLoaded)
                         {
-                            GameObject star_notification = (GameObject)(GameObject)Instantiate(Resources.Load("Star Notification"), FindObjectOfType<Canvas>().transform);
+                            GameObject star_notification = (GameObject)Instantiate(Resources.Load("Star Notification"), FindObjectOfType<Canvas>().transform);
                             star_notification.GetComponent<StarNotification>().SetNotificationInfo(message.Data.GetInt("StarsAmount").Value);
                         }
                         else
                         {
                             GLOBAL.onSetupsLoaded += () =>
                             {
-                                GameObject star_notification = (GameObject)(GameObject)Instantiate(Resources.Load("Star Notification"), FindObjectOfType<Canvas>().transform);
+                                GameObject star_notification = (GameObject)Instantiate(Resources.Load("Star Notification"), FindObjectOfType<Canvas>().transform);
                                 star_notification.GetComponent<StarNotification>().SetNotificationInfo(message.Data.GetInt("StarsAmount").Value);
                             };
                         }

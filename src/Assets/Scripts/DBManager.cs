@@ -98,8 +98,7 @@ namespace Galranix
 		public List<Word> FindWords(string word)
 		{
 			var request = "select * from Word where WordText like '" + (word ?? string.Empty).Replace("'", "''") + "%' LIMIT 400";
-			var resultWords = wordRepository.FindCustom(request);
-			return resultWords;
+			return wordRepository.FindCustom(request);
 		}
 	}
 }

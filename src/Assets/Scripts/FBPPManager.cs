@@ -45,10 +45,8 @@ namespace Galranix
 			filePath += "/playerPP/" + id;
 			if (!IsInCacheFolder(filePath))
 				yield break;
-			string loadFilepath = filePath;
 			bool web = false;
-			bool useCached = false;
-			useCached = System.IO.File.Exists(filePath);
+			bool useCached = System.IO.File.Exists(filePath);
 			if (useCached)
 			{
 				System.DateTime fileLWD = System.IO.File.GetLastWriteTimeUtc(filePath);
@@ -61,7 +59,7 @@ namespace Galranix
 			WWW www;
 			if (useCached)
 			{
-				url = loadFilepath;
+				url = filePath;
 				url = "file:///" + url;
 				www = new WWW(url);
 			}

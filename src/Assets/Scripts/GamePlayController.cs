@@ -156,8 +156,7 @@ namespace Galranix
         public void CheckLetterLimits()
         {
             var ll = gameData.letterLimitsData;
-            List<UsedLetter> l = new List<UsedLetter>();
-            l = gameData.oponent._id == UserManager.myInfo.userId ? gameData.oponent.lettersUsed : gameData.challenger.lettersUsed;
+            List<UsedLetter> l = gameData.oponent._id == UserManager.myInfo.userId ? gameData.oponent.lettersUsed : gameData.challenger.lettersUsed;
             if (ll == null || ll.lettersLimit.Count == 0 || l==null)
             {
                 return;
@@ -208,7 +207,7 @@ namespace Galranix
         {
             foreach (Cell cell in grid.GetComponentsInChildren<Cell>())
             {
-                if ((int)cell.bonusType <= 4 && cell.letterId == String.Empty)
+                if (cell.bonusType <= Cell.BonusType.Wx3 && cell.letterId == String.Empty)
                 {
                     cell.SetCellValue();
                 }
@@ -682,7 +681,6 @@ namespace Galranix
                 lastCell.ClearState();
             }
             amountGo.SetActive(false);
-            amountGo.SetActive(false);
             rocksTxt.text = rocks.ToString();
             paperTxt.text = paper.ToString();
             scissorTxt.text = scissors.ToString();
@@ -772,7 +770,7 @@ namespace Galranix
             }
             else
             {
-                lastCell.SetValue(Mathf.FloorToInt(currentCapsAmount));
+                lastCell.SetValue(currentCapsAmount);
                 switch (cType)
                 {
                     case Cell.CapType.paper:
@@ -824,7 +822,7 @@ namespace Galranix
             List<Cell> tempCells = new List<Cell>(newLetters);
 
             currentMove.capsUsed = 0;
-            currentMove.power = Mathf.FloorToInt(currentMove.capsUsed);
+            currentMove.power = currentMove.capsUsed;
 
             playerMove.words = new List<IndexedWord>();
             foreach (var ws in wordsSubmitted)
@@ -1019,9 +1017,7 @@ namespace Galranix
                     }
                 }
 
-                var tempLeft = lettersAmount;
-
-                int leftIndex = Mathf.Clamp(tempLeft - 1, 0, curConfig.LettersPerMove - 1);
+                int leftIndex = Mathf.Clamp(lettersAmount - 1, 0, curConfig.LettersPerMove - 1);
 
                 currentMove.letterBonus = curConfig.LetterLeftBonus[leftIndex];
                 for (int i = 0; i < curConfig.lwAmount.Count; i++)

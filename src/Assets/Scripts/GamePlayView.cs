@@ -44,7 +44,7 @@ namespace Galranix
 
         public Text resTotalScore, resLetterBonus, resLetterAmount, resWordsBonus, resWordsAmount, reslongestBonus, reslongestAmount, powerEarned, capsUsed;
 
-        [Space, Header("Medals"), Header("Medals")]
+        [Space, Header("Medals")]
         public Text wins25;
         public Text wins10, wins5, allStars, GoodMove, PerfMove, ExcellMove, tactic, inCorner, words, revenge, overHit, bonusHunter, titan, grand;
 
@@ -421,7 +421,7 @@ namespace Galranix
         {
             if (controller.gameData.gameState == GameState.preSet)
             {
-                Alert.ShowAlert("Game/InviteCancel", true, 3, () =>
+                Alert.ShowAlert("Game/InviteCancel", true, AlertButton.TWO_BUTTONS, () =>
                 {
                     SessionsController.Instance.CloseChallenge(GamePlayController.instance.gameData._id);
 
@@ -435,7 +435,7 @@ namespace Galranix
             {
                 if (controller.gameData.MyMove)
                 {
-                    Alert.ShowAlert("Menu/ConfirmQuit", true, 3, () =>
+                    Alert.ShowAlert("Menu/ConfirmQuit", true, AlertButton.TWO_BUTTONS, () =>
                     {
                         GLOBAL.LoadLevel(1);
                     }, () => { });

@@ -90,8 +90,8 @@ namespace Galranix
             data.words = new List<string>();
             data.words.Add(word);
             data.DefaultField();
-            int placeX = Mathf.FloorToInt((game.fieldSize - word.Length) / 2);
-            int placeY = Mathf.FloorToInt(game.fieldSize / 2);
+            int placeX = (game.fieldSize - word.Length) / 2;
+            int placeY = game.fieldSize / 2;
             for (int i = 0; i < word.Length; i++)
             {
                 data.Cells[placeY, placeX + i] = word[i].ToString();

@@ -405,9 +405,8 @@ namespace Galranix
                         LBEntry_View LBgo = Instantiate(LBprefab, oponentsParent);
                         LBgo.SetPlayer(opponent, currentLanguage);
 
-                        ExtraInfo opponent1 = opponent;
                         LBgo.btn.onClick.AddListener(() => {
-                            StartGame(opponent1._id);
+                            StartGame(opponent._id);
                         });
                     }
                 }
@@ -429,9 +428,8 @@ namespace Galranix
                 foreach (var item in GLOBAL.Instance.langsList)
                 {
                     FromPocket flag = Instantiate(langPrefab, langParent);
-                    string lang = item;
                     flag.Init(item, Resources.Load<Sprite>("Flags/" + item), Resources.Load<Sprite>("Flags/" + item + "_OFF"), GLOBAL.Instance.langSetups[item].active, () => {
-                        languageChanged(lang);
+                        languageChanged(item);
                     });
                     langTabs[item] = flag;
                 }
