@@ -436,8 +436,8 @@ namespace Galranix
             if(useCached) {
                 DateTime lastWriteTime = File.GetLastWriteTimeUtc(filePath);
                 DateTime curTime = DateTime.UtcNow;
-                double secs = (curTime - lastWriteTime).TotalHours;
-                if(secs > 300) useCached = false;
+                double hours = (curTime - lastWriteTime).TotalHours;
+                if(hours > 300) useCached = false;
             }
             if (useCached)
             {
@@ -864,9 +864,9 @@ namespace Galranix
                 }
               );
         }
-        public void DictUsed(string id, Action<bool> response) {
-            new LogEventRequest().SetEventKey("dictUsed").SetEventAttribute("id", id).Send(callback => {
-                if(response != null) response.Invoke(callback.Errors == null && callback.ScriptData.ContainsKey("ok"));
+        public void DictUsed(string id, Action<bool> callback) {
+            new LogEventRequest().SetEventKey("dictUsed").SetEventAttribute("id", id).Send(response => {
+                if(callback != null) callback.Invoke(response.Errors == null && response.ScriptData.ContainsKey("ok"));
             });
         }
 

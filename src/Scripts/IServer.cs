@@ -62,8 +62,8 @@ namespace Galranix
 
         void GetOpponents(string lang,string type,int value, Action<List<ExtraInfo>> success, Action<string> error);
 
-        void FindByName(string code, Action<List<ExtraInfo>> success, Action<string> error);
-        Texture2D GetImage(string url, string male);
+        void FindByName(string name, Action<List<ExtraInfo>> success, Action<string> error);
+        Texture2D GetImage(string url, string gender);
         void RemoveFromList(string id, string listType, Action<List<string>> success, Action<string> error);
         void Add2List(string id, string listType, Action<List<string>,List<string>> success, Action<string> error);
         void ChangeTexture(Texture2D texture,string fileName);
@@ -92,7 +92,7 @@ namespace Galranix
         void DoTurn(string challengeID, PlayerMove turnData, System.Action<gameInstance> success, System.Action<string> error);
         void RemoveCap(string challengeID,LetterMove move, Action<string> success, Action<string> error);
         void SendReminder(string data);
-        void DictUsed(string id, Action<bool> response);
+        void DictUsed(string id, Action<bool> callback);
         void UpdateTurnTimeLeftData(string challengeId, int timeLeft);
         void On7x7ChallengeOpen(string challengeId, Action success);
         void On7x7ChallengeResume(string challengeId, Action<long, long> success);
