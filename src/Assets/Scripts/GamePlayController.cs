@@ -155,20 +155,20 @@ namespace Galranix
 
         public void CheckLetterLimits()
         {
-            var ll = gameData.letterLimitsData;
-            List<UsedLetter> l = gameData.oponent._id == UserManager.myInfo.userId ? gameData.oponent.lettersUsed : gameData.challenger.lettersUsed;
-            if (ll == null || ll.lettersLimit.Count == 0 || l==null)
+            var letterLimits = gameData.letterLimitsData;
+            List<UsedLetter> usedLetters = gameData.oponent._id == UserManager.myInfo.userId ? gameData.oponent.lettersUsed : gameData.challenger.lettersUsed;
+            if (letterLimits == null || letterLimits.lettersLimit.Count == 0 || usedLetters==null)
             {
                 return;
             }
-            var cells = dictionary.GetComponentsInChildren<Cell>().ToList();
-            foreach (LetterLimit letterLimit in ll.lettersLimit)
+            var letterCells = dictionary.GetComponentsInChildren<Cell>().ToList();
+            foreach (LetterLimit letterLimit in letterLimits.lettersLimit)
             {
-                UsedLetter u = l.Find((x) => x.letter == letterLimit.letter);
-                int currentAmount = u != null ? u.count : 0;
+                UsedLetter usedLetter = usedLetters.Find((x) => x.letter == letterLimit.letter);
+                int currentAmount = usedLetter != null ? usedLetter.count : 0;
                 int newLetterCount = newLetters.FindAll((cell) => cell.letterId == letterLimit.letter).Count;
                 int activeLetter = activeCell.letterId == letterLimit.letter && activeCell.gameObject.activeSelf ? 1 : 0;
-                Image img =  cells.Find((cell) => cell.letterId == letterLimit.letter).bgImage;
+                Image img =  letterCells.Find((cell) => cell.letterId == letterLimit.letter).bgImage;
                 img.type = Image.Type.Simple;
                 if (newLetterCount + currentAmount + activeLetter >= letterLimit.limit)
                 {
@@ -229,9 +229,9 @@ namespace Galranix
             int sizeCell = Mathf.FloorToInt((size - (gameData.fieldSize - 1) * grid.spacing.x - grid.padding.left - grid.padding.right) / gameData.fieldSize);
             grid.cellSize = new Vector2(sizeCell, sizeCell);
         
-            for (int childCount = 0; childCount < gridRTransform.childCount; childCount++)
+            for (int childIndex = 0; childIndex < gridRTransform.childCount; childIndex++)
             {
-                Destroy(gridRTransform.GetChild(childCount).gameObject);
+                Destroy(gridRTransform.GetChild(childIndex).gameObject);
             }
         
             cells = new Cell[gameData.fieldSize, gameData.fieldSize];
@@ -827,11 +827,11 @@ namespace Galranix
             playerMove.words = new List<IndexedWord>();
             foreach (var ws in wordsSubmitted)
             {
-                var letter = ws.Value.letters;
+                var letters = ws.Value.letters;
                 IndexedWord word = new IndexedWord();
                 word.text = ws.Value.value;
                 word.value = ws.Value.calculatedValue;
-                foreach (var v in letter)
+                foreach (var v in letters)
                 {
                     word.positions.Add(new letterPosition(v.cellPosition));
                     if (tempCells.Contains(v))
@@ -941,20 +941,20 @@ namespace Galranix
 
         public void RemoveCellFromWords(Cell letter)
         {
-            List<string> r = new List<string>();
+            List<string> keysToRemove = new List<string>();
             foreach (var item in wordsSubmitted)
             {
                 if (item.Value.letters.Contains(letter))
                 {
-                    r.Add(item.Key);
+                    keysToRemove.Add(item.Key);
                 }
             }
 
-            if (r.Count > 0)
+            if (keysToRemove.Count > 0)
             {
-                foreach (var s in r)
+                foreach (var key in keysToRemove)
                 {
-                    wordsSubmitted.Remove(s);
+                    wordsSubmitted.Remove(key);
                 }
                 CalculateMove();
                 if (onSubmitting != null)

@@ -350,11 +350,11 @@ namespace Galranix
             acceptBTN.interactable = cancelBTN.interactable = false;
         }
 
-        private void WordSubmittionFailed(string tempWord)
+        private void WordSubmittionFailed(string reason)
         {
-            string result = LanguageManager.Instance.GetTextValue(tempWord);
+            string result = LanguageManager.Instance.GetTextValue(reason);
             if (string.IsNullOrEmpty(result))
-                ChangeStateText(tempWord);
+                ChangeStateText(reason);
             else
                 ChangeStateText(result);
         }

@@ -117,15 +117,15 @@ namespace Galranix
 
         PlayerDetails SetPlayer(string id, string name, string gender, string icon = "")
         {
-            PlayerDetails challenger = new PlayerDetails();
-            challenger._id = id;
-            challenger.displayName = name;
-            challenger.gender = gender;
+            PlayerDetails player = new PlayerDetails();
+            player._id = id;
+            player.displayName = name;
+            player.gender = gender;
             if (icon != string.Empty)
             {
-                challenger.icon = "Tutorial";
+                player.icon = "Tutorial";
             }
-            return challenger;
+            return player;
         }
         public void NextStep()
         {
@@ -250,10 +250,10 @@ namespace Galranix
             NextStep();
         }
 
-        public void GatherWord(int count)
+        public void GatherWord(int index)
         {
             List<WordLetters> list = new List<WordLetters>();
-            list.Add(Tutorial.langConfig.firstSetOfWords[count]);
+            list.Add(Tutorial.langConfig.firstSetOfWords[index]);
             StartCoroutine(GatherWord(list));
         }
 

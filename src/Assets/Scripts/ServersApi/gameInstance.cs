@@ -191,10 +191,10 @@ namespace Galranix
         {
             get
             {
-                int i = 0;
-                for (int j = 0; j < stars.Count; j++)
-                    i += stars[j];
-                return i;
+                int sum = 0;
+                for (int i = 0; i < stars.Count; i++)
+                    sum += stars[i];
+                return sum;
             }
         }
 
