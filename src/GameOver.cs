@@ -9,7 +9,7 @@ namespace Galranix
 {
 	public class GameOver : MonoBehaviour
 	{
-		static GameOver go;
+		static GameOver instance;
 		[SerializeField]
 		UserFrame myUser;
 		[SerializeField]
@@ -48,11 +48,11 @@ namespace Galranix
 		string id;
 		public static void Show(gameInstance game)
 		{
-			if (!go)
+			if (!instance)
 			{
-				go = Instantiate(Resources.Load<GameOver>("GameOver"), FindObjectOfType<Canvas>().transform);
+				instance = Instantiate(Resources.Load<GameOver>("GameOver"), FindObjectOfType<Canvas>().transform);
 			}
-			go.show(game);
+			instance.show(game);
 		}
 		public void Close()
 		{

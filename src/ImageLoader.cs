@@ -67,13 +67,13 @@ namespace Galranix
 
         internal void CustomeReceiver(string result)
         {
-            string[] strArray = result.Split('|');
-            string str = null;
-            if (strArray.Length > 0)
+            string[] parts = result.Split('|');
+            string filePath = null;
+            if (parts.Length > 0)
             {
-                str = strArray[0];
+                filePath = parts[0];
             }
-            base.StartCoroutine(this.GetImage("file://" + str));
+            base.StartCoroutine(this.GetImage("file://" + filePath));
         }
 
         private IEnumerator GetImage(string path)

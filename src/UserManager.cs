@@ -83,7 +83,7 @@ namespace Galranix
 
 		#region Events handlers 
 
-		private void OnLogin(object th, System.EventArgs data)
+		private void OnLogin(object sender, System.EventArgs data)
 		{
 			GetData();
 		}

@@ -22,11 +22,11 @@ namespace Galranix
                 oponentName.text = CMM.Companions[id];
             }
             lastMsg.text = CMM.GetLastMessage(id).cm_text;
-            var s = CMM.GetAmountNewMsg(id);
-            if (s > 0)
+            var newAmount = CMM.GetAmountNewMsg(id);
+            if (newAmount > 0)
             {
                 amountNewMsg.transform.parent.gameObject.SetActive(true);
-                amountNewMsg.text = s.ToString();
+                amountNewMsg.text = newAmount.ToString();
             }
             else
             {

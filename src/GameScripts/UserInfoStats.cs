@@ -115,13 +115,13 @@ namespace Galranix
 
 		public void SetStats(Statistic stats)
 		{
-			float games = 100f / stats.GamesPlayed;
+			float percentPerGame = 100f / stats.GamesPlayed;
 			if(gamesAmountTxt != null)
 				gamesAmountTxt.text = stats.gamesPlayed.ToString();
-			SetStat(winsAmountTxt, winsShare, stats.won, games);
-			SetStat(loseTimeOutTxt, loseTimeOutPercentTxt, stats.lostTimeLimit, games);
-			SetStat(losePointsTxt, losePointsPercentTxt, stats.lostPoints, games);
-			SetStat(loseCapitulationTxt, loseCapPercentTxt, stats.lostLeft, games);
+			SetStat(winsAmountTxt, winsShare, stats.won, percentPerGame);
+			SetStat(loseTimeOutTxt, loseTimeOutPercentTxt, stats.lostTimeLimit, percentPerGame);
+			SetStat(losePointsTxt, losePointsPercentTxt, stats.lostPoints, percentPerGame);
+			SetStat(loseCapitulationTxt, loseCapPercentTxt, stats.lostLeft, percentPerGame);
 			if(bestGame != null)
 				bestGame.text = stats.bestGame.ToString();
 			if(bestMove != null)
@@ -196,12 +196,12 @@ namespace Galranix
 			bestTrophy.SetCompareAmount(trophies1.BestTriumf, trophies2.BestTriumf, true);
 		}
 
-		void SetStat(Text txtValue, Text txtShare, int value, float games)
+		void SetStat(Text txtValue, Text txtShare, int value, float percentPerGame)
 		{
 			txtValue.text = value.ToString();
 			if(txtShare)
 			{
-				txtShare.text = Mathf.FloorToInt(value * games) + "%";
+				txtShare.text = Mathf.FloorToInt(value * percentPerGame) + "%";
 			}
 		}
     }

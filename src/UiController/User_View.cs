@@ -315,10 +315,10 @@ namespace Galranix
         public static string UsernameForm(string initialName) {
 			if (string.IsNullOrEmpty (initialName))
 				return String.Empty;
-            var fullString = initialName.Split (' ');
+            var nameParts = initialName.Split (' ');
             string clearString = initialName;
-            if (fullString.Length > 1 && !string.IsNullOrEmpty(fullString[1])) 
-                clearString = string.Format ("{0} {1}.", fullString [0], fullString [1] [0]);
+            if (nameParts.Length > 1 && !string.IsNullOrEmpty(nameParts[1])) 
+                clearString = string.Format ("{0} {1}.", nameParts [0], nameParts [1] [0]);
 
             return clearString;            
         }

@@ -86,12 +86,12 @@ namespace Galranix
             {
                 return;
             }
-            GLOBAL.Instance.currentServer.FindByName(value, (List<ExtraInfo> ss) =>
+            GLOBAL.Instance.currentServer.FindByName(value, (List<ExtraInfo> users) =>
             {
-                ShowKnockResult(ss);
-            }, (string s) =>
+                ShowKnockResult(users);
+            }, (string error) =>
             {
-                Debug.Log(s);
+                Debug.Log(error);
                 Clear(userSearchparent);
             });
         }

@@ -32,7 +32,7 @@ namespace Galranix
 		{
             
 			allMessages = list;
-			foreach (string id in GetСompanionsId()) 
+			foreach (string id in GetCompanionsId()) 
 			{
 				LoadCompanionName (id);
 			}
@@ -58,14 +58,14 @@ namespace Galranix
 				});
 		}
 
-		public List<string> GetСompanionsId()
+		public List<string> GetCompanionsId()
 		{
 			List<string> list = new List<string>();
 			foreach (ChatMessage item in allMessages) {
-				string compMsg = item.GetCompanionId ();
-				if (!list.Contains (compMsg)) 
+				string companionId = item.GetCompanionId ();
+				if (!list.Contains (companionId)) 
 				{
-					list.Add (compMsg);
+					list.Add (companionId);
 				}
 			}
 			return list;

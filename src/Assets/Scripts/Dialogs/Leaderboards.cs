@@ -135,21 +135,21 @@ namespace Galranix
                     {
                         if (time > 60*60)
                         {
-                            int days = Mathf.FloorToInt(time / 3600);
+                            int hours = Mathf.FloorToInt(time / 3600);
                             int minutes = Mathf.FloorToInt(time % 3600 / 60);
-                            lbTimer.text = string.Format(SmartLocalization.LanguageManager.Instance.GetTextValue("time/HM"), days, minutes);
+                            lbTimer.text = string.Format(SmartLocalization.LanguageManager.Instance.GetTextValue("time/HM"), hours, minutes);
                         }
                         else
                         if (time > 60)
                         {
-                            int days = Mathf.FloorToInt(time / 60);
-                            int minutes = Mathf.FloorToInt(time % 60);
-                            lbTimer.text = string.Format(SmartLocalization.LanguageManager.Instance.GetTextValue("time/MS"), days, minutes);
+                            int minutes = Mathf.FloorToInt(time / 60);
+                            int seconds = Mathf.FloorToInt(time % 60);
+                            lbTimer.text = string.Format(SmartLocalization.LanguageManager.Instance.GetTextValue("time/MS"), minutes, seconds);
                         }
                         else
                         {
-                            int ss = Mathf.FloorToInt(time);
-                            lbTimer.text = string.Format(SmartLocalization.LanguageManager.Instance.GetTextValue("time/S"), ss);
+                            int seconds = Mathf.FloorToInt(time);
+                            lbTimer.text = string.Format(SmartLocalization.LanguageManager.Instance.GetTextValue("time/S"), seconds);
                         }
                     }
                     else
@@ -202,24 +202,24 @@ namespace Galranix
                 {
                     if (!response.HasErrors)
                     {
-                        List<object> tempA = ((IDictionary<string, object>)response.BaseData.BaseData)[currenConfig._id] as List<object>;
-                        if (tempA.Count > 0)
+                        List<object> myEntries = ((IDictionary<string, object>)response.BaseData.BaseData)[currenConfig._id] as List<object>;
+                        if (myEntries.Count > 0)
                         {
                             LeaderBoardEntry me = new LeaderBoardEntry();
                             me._id = UserManager.myInfo.userId;
                             me.displayName = UserManager.myInfo.displayName;
-                            Dictionary<string, object> entry = tempA[0] as Dictionary<string, object>;
+                            Dictionary<string, object> entry = myEntries[0] as Dictionary<string, object>;
                             me.rank = long.Parse(entry["rank"].ToString());
                             me.score = entry.ContainsKey("sumScore") ? int.Parse(entry["sumScore"].ToString()) : 0;
                             myCandy.SetupLB(me);
                         }
                         else
                         {
-                            LeaderBoardEntry nan = new LeaderBoardEntry();
-                            nan.displayName = UserManager.myInfo.displayName;
-                            nan._id = UserManager.myInfo.userId;
-                            nan.rank = -1;
-                            myCandy.SetupLB(nan);
+                            LeaderBoardEntry me = new LeaderBoardEntry();
+                            me.displayName = UserManager.myInfo.displayName;
+                            me._id = UserManager.myInfo.userId;
+                            me.rank = -1;
+                            myCandy.SetupLB(me);
                         }                       
                     }
                     else 

@@ -30,19 +30,19 @@ namespace Galranix
 
         public void createDialogs()
         {
-            ClearSessionsField();
+            ClearDialogs();
 
             ChatMsgManager chatManager = ChatMsgManager.Instance;
-            List<string> userIDs = chatManager.GetСompanionsId();
+            List<string> userIDs = chatManager.GetCompanionsId();
             
             foreach (string userID in userIDs)
             {
-                Dialog_View game = Instantiate(prefab, dialogParent);
-                game.Init(userID);
+                Dialog_View dialog = Instantiate(prefab, dialogParent);
+                dialog.Init(userID);
             }
         }
         
-        private void ClearSessionsField()
+        private void ClearDialogs()
         {
             for (int i = 0; i < dialogParent.childCount; i++)
             {

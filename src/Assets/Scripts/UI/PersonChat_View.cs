@@ -26,19 +26,19 @@ namespace Galranix
 
         public void createMessage()
         {
-            ClearSessionsField();
+            ClearMessages();
 
             ChatMsgManager chatManager = ChatMsgManager.Instance;
-            List<string> userIDs = chatManager.GetСompanionsId();
+            List<string> userIDs = chatManager.GetCompanionsId();
            
             foreach (string userID in userIDs)
             {
-                ChatMessage_View game = Instantiate(prefab, dialogParent);
-                game.Init(userID);
+                ChatMessage_View message = Instantiate(prefab, dialogParent);
+                message.Init(userID);
             }
         }
         
-        private void ClearSessionsField()
+        private void ClearMessages()
         {
             for (int i = 0; i < dialogParent.childCount; i++)
             {

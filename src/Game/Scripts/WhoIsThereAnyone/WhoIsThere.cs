@@ -17,7 +17,7 @@ public class WhoIsThere : MonoBehaviour
 	public Text timeTxt;
 	public Image messageImage;
 	public RawImage avatar;
-	private LayoutElement lOut;
+	private LayoutElement layoutElement;
 	public bool initted;
 	public float minWidth;
 	public float prefWidth;
@@ -39,7 +39,7 @@ public class WhoIsThere : MonoBehaviour
         messageTxt.gameObject.SetActive(Type.Equals(MessageType.Text));
         messageImage.gameObject.SetActive(Type.Equals(MessageType.Sticker));
 		timeTxt.text = data.sendTimeString;
-		lOut = GetComponent<LayoutElement> ();
+		layoutElement = GetComponent<LayoutElement> ();
 		Galranix.UserManager.GetProfile (data.sender, (extra) => {
             if (avatar != null)
             {
@@ -73,7 +73,7 @@ public class WhoIsThere : MonoBehaviour
 			}
 
 			preferredHeight = Mathf.Max (preferredHeight, minheight);
-			lOut.preferredHeight = preferredHeight;
+			layoutElement.preferredHeight = preferredHeight;
 
 			RectTransform background = transform.GetChild (0).GetComponent<RectTransform> ();
 			if (prefWidth < GetComponent<RectTransform> ().rect.width	&& preferredHeight <90) {

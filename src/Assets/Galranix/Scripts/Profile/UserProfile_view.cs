@@ -648,7 +648,7 @@ namespace Galranix
             }
         }
 
-        public Statistic ShowStats(ExtraInfo userInfo, UserInfoStats user_View)
+        public Statistic ShowStats(ExtraInfo userInfo, UserInfoStats statsView)
         {
             var curStat = new Statistic();
             var curLang = currentLanguage;
@@ -674,7 +674,7 @@ namespace Galranix
                 if (userInfo.statistics.ContainsKey(curLang))
                     curStat = userInfo.statistics[curLang];
             }
-            user_View.SetStats(curStat);
+            statsView.SetStats(curStat);
             return curStat;
         }
 

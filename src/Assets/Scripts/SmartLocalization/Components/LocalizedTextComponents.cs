@@ -32,13 +32,13 @@ namespace SmartLocalization.Editor
     [RequireComponent(typeof(RawImage))]
     public class LocalizedTexture : MonoBehaviour
     {
-        private RawImage textObject = null;
+        private RawImage rawImage = null;
 
         public string localizedKey = "INSERT_KEY_HERE";
 
         void Start()
         {
-            textObject = GetComponent<RawImage>();
+            rawImage = GetComponent<RawImage>();
             var languageManager = LanguageManager.Instance;
             languageManager.OnChangeLanguage += OnChangeLanguage;
             OnChangeLanguage(languageManager);
@@ -51,7 +51,7 @@ namespace SmartLocalization.Editor
         }
         private void OnChangeLanguage(LanguageManager languageManager)
         {
-            textObject.texture = LanguageManager.Instance.GetTexture(localizedKey);
+            rawImage.texture = LanguageManager.Instance.GetTexture(localizedKey);
         }
     }
 }

@@ -14,11 +14,11 @@ namespace Galranix
         [SerializeField] Image msgImage;
         Knock dialog;
         int _maxPreviewMessageLength = 20; 
-        public void SetKnock(Knock dialogT)
+        public void SetKnock(Knock knock)
         {
             Debug.Log("Setknock");
             var guyId = string.Empty;
-            dialog = dialogT;
+            dialog = knock;
             if (dialog.ids[0] == UserManager.myInfo.userId)
                 guyId = dialog.ids[1];
             else
@@ -26,7 +26,7 @@ namespace Galranix
             usernameTxt.text = string.Empty;
             
             UserManager.GetProfile(guyId, SetAvatarAndFrame);
-                string lastMessage = dialogT.lastMsg.msg;
+                string lastMessage = knock.lastMsg.msg;
             string possibleStickerName = lastMessage.Trim(new char[] { '(', ')' });
             var isSticker = IsSticker(possibleStickerName);
             if (isSticker)
@@ -37,7 +37,7 @@ namespace Galranix
                 msgTxt.text = lastMessage;
             msgTxt.gameObject.SetActive(!isSticker);
             msgImage.gameObject.SetActive(isSticker);
-            amountTxt.transform.parent.gameObject.SetActive(dialogT.newAmount>0 &&dialog.lastMsg.sender != UserManager.myInfo.userId);
+            amountTxt.transform.parent.gameObject.SetActive(knock.newAmount>0 &&dialog.lastMsg.sender != UserManager.myInfo.userId);
             amountTxt.text = dialog.newAmount.ToString();
         }
 
