@@ -232,10 +232,10 @@ namespace Galranix
             }
         }
 
-        public void HighLight(int posX, int posY)
+        public void HighLight(int posY, int posX)
         {
             if (highlighter != null)
-                highlighter.position = base.transform.TransformPoint(GamePlayController.instance.cells[posX, posY].transform.root.InverseTransformPoint(GamePlayController.instance.cells[posX, posY].transform.position));
+                highlighter.position = base.transform.TransformPoint(GamePlayController.instance.cells[posY, posX].transform.root.InverseTransformPoint(GamePlayController.instance.cells[posY, posX].transform.position));
         }
         public void SetLetter(int id)
         {

@@ -7,7 +7,7 @@ public class Module : MonoBehaviour {
 	protected bool initted = false;
 	protected bool isDone = false;
 
-	#region Abstract methods
+	#region Virtual methods
 
 	public virtual void Init(){
 		initted = true;
