@@ -217,6 +217,8 @@ public class AccountTests : IDisposable
         Assert.Empty(host.Sent(".GetUploadedRequest"));
 
         var editor = View<ProfileEditor>("Editor");
+        editor.SetName("Fay Lee"); host.Frames(2); // only the first word is checked, and it is too short
+        Assert.Empty(host.Sent("FindByName"));
         editor.SetBackground(); host.Until(() => editor.background != null);
         editor.Apply(); Wait(() => posts.Count == 2);
         Assert.Equal(new[] { 154, 154 }, new[] { editor.bg.texture.width, editor.bg.texture.height });
@@ -368,6 +370,7 @@ public class AccountTests : IDisposable
         loginTabs[0].btn.onClick.Invoke();
         Assert.Equal(new[] { "Online", "en-US" }, new[] { title.text, PlayerPrefs.GetString("UILANG") });
         Assert.True(loginTabs[0].activeState.activeSelf && !loginTabs[1].activeState.activeSelf);
+        Assert.Equal(new[] { "Settings", "Login" }, new[] { settings.name, login.name });
         Host.NoExceptions();
     }
 
@@ -387,7 +390,7 @@ public class AccountTests : IDisposable
         Assert.Equal(2, host.Sent("FindByName").Count);
 
         // the profile editor wants more than three letters, and sends only a free name
-        foreach (var (name, shown) in new[] { ("Bob", "True False"), ("Dana", "False True"), ("Erin", "False False") })
+        foreach (var (name, shown) in new[] { ("Fay Lee", "False False"), ("Bob", "True False"), ("Dana", "False True"), ("Erin", "False False") })
         {
             view.SetName(name);
             host.Frames(2);
@@ -458,6 +461,12 @@ public class AccountTests : IDisposable
         Assert.Empty(view.currentAvailableFrames);
         Assert.Equal("none", frame());
         Assert.False(view.nextFrameButton.activeSelf || view.previousFrameButton.activeSelf || view.buyFramesButton.activeSelf);
+
+        UserManager.Instance.extra.currentFrame = null; // no frame ever set
+        Resources.Register("Store Frame Picker", Engine.Prefab("Picker").AddComponent<StoreFramePicker>().gameObject);
+        view.BuyFrame(); host.Frames(1);
+        StoreFramePicker.Instance.gameObject.SetActive(false);
+        Assert.False(view.currentUserShow.avatarFrame.enabled);
     }
 
     [Fact]

@@ -205,6 +205,11 @@ namespace Galranix.Tests
         {
             host.Start();
             PlayerPrefs.SetInt(Constants.PP_CellValues, 0); // cell values switched off in the settings (job 24)
+            SessionsController.Instance.currentGame = null;
+            GLOBAL.LoadLevel(Constants.GameScene); // with no game chosen, back to the menu
+            host.Frames(3);
+            Assert.True(InMenu());
+            Host.NoExceptions();
             Open(Game());
             Assert.Equal(new[] { "C", "3", "gray" }, new[] { gc.cells[5, 4].letterText.text, gc.cells[5, 4].letterCostText.text, gc.cells[5, 4].bgImage.sprite.name });
             Assert.Equal("OrangeCell3", gc.cells[5, 7].bgImage.sprite.name);
@@ -236,6 +241,10 @@ namespace Galranix.Tests
             Assert.True(view.GoodMove.transform.parent.gameObject.activeSelf);
             Assert.False(view.titan.transform.parent.gameObject.activeSelf);
             Assert.False(gc.gameData.MyMove);
+
+            UserFrame tutor = new UserFrame { avatar = Host.Add<RawImage>(view.transform, "Tutor") };
+            tutor.SetGuy(new PlayerDetails { icon = "Tutorial", gender = "female" }, false); // the tutorial's opponent
+            Assert.Equal("GameLogo", tutor.avatar.texture.name);
             Host.NoExceptions();
         }
 
@@ -476,6 +485,11 @@ namespace Galranix.Tests
             Assert.False(gc.submitting);
             gc.Submitting();
             Assert.Equal("You can mark at most 7 words per move.", view.currentState.text);
+            gc.submitting = true; // the word mode left on
+            Path(5, 4, 5, 5, 6, 5);
+            gc.SubmitWord();
+            Assert.Equal("You can mark at most 7 words per move.", view.currentState.text);
+            gc.Submitting();
 
             Drag(caps[0], gc.cells[2, 4]);
             Confirm("Wrong chip: pick the one that beats this cap.");

@@ -178,12 +178,14 @@ public class MessagesTests
     public void OnlyVisibleMessagesShowAndSendingGoesToTheOtherPlayer()
     {
         knocks = new[] { Carol(), K("k3", "p1", P("p4"), M("Quest done", D1, "p1", true, "p4")), Bob() };
+        long night = new DateTimeOffset(DateTimeOffset.FromUnixTimeMilliseconds(D3).LocalDateTime.Date.AddDays(1).AddMinutes(1)).ToUnixTimeMilliseconds(); // the next day, under 24 hours on
+        ((JArray)knocks[0]["msgs"]).Add(M("Night", night, "p3", true, P("p3")));
         Open();
         Assert.Equal("2 frame_gold", Rows().Length + " " + ((Image)Host.Get(Rows()[1], "avatarFrame")).sprite.name);
 
         Show(1);
         Assert.Equal("Chat with Carol Smith", Top());
-        Assert.Equal(new[] { Day(D1), "Mine:Good luck!", Day(D3), "Theirs:wink" }, Shown());
+        Assert.Equal(new[] { Day(D1), "Mine:Good luck!", Day(D3), "Theirs:wink", Day(night), "Theirs:Night" }, Shown());
         Assert.Equal("", Ids("ReadKnock"));
         Say("");
         StickerController.Instance.StickersGrid.transform.GetChild(0).GetComponent<Button>().onClick.Invoke(); host.Frames(5);

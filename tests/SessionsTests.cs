@@ -189,6 +189,12 @@ namespace Galranix.Tests
             w.ChangeSearchType(3);
             host.Frames(2);
             Assert.Equal("Eve/Average/online, Bob/Average", Entries(w));
+            w.ChangeSearchType(3); w.ChangeSearchType(1); host.Frames(2); // left the friends before their profiles came
+            Assert.Empty(Found(w));
+
+            host.Answers.Remove("getOpponents");
+            w.ChangeSearchType(0); host.Frames(2);
+            Assert.Equal("No opponents found.", w.TextSearchingOponents.text);
             Host.NoExceptions();
         }
 

@@ -112,7 +112,7 @@ public class TournamentsTests
     {
         host.Answers[".LeaderboardDataRequest"] = JObject.Parse("{data:[{userId:'p3',userName:'Cid',rank:2,score:80},{userId:'p2',userName:'Bob',rank:1,score:95}," +
             "{userId:'p4',userName:'Dan',rank:4,score:40},{userId:'p5',userName:'Eve',rank:3,score:60}]}");
-        host.Answers[".LeaderboardsEntriesRequest"] = JObject.Parse("{bestPlayer:[{rank:7,sumScore:30}]}");
+        host.Answers[".LeaderboardsEntriesRequest"] = (Func<JObject, object>)(r => JObject.Parse("{" + r["leaderboards"][0] + ":[{rank:7,sumScore:30}]}"));
         host.Answers["PreviousLB"] = JObject.Parse("{scriptData:{entries:{guys:[{_id:'p2',displayName:'Bob',rank:2,score:70},{_id:'p1',displayName:'Alice',rank:1,score:120}],myInfo:{_id:'p1',displayName:'Alice',rank:1,score:120}}}}");
         Menu();
         Leaderboards lb = Board();
@@ -132,6 +132,9 @@ public class TournamentsTests
         Assert.Equal("bestPlayer_Results", (string)host.Sent("PreviousLB").Single()["LB_ID"]);
         Assert.Equal("Alice 1 120 gold gold|Bob 2 70 regular silver", Rows(lb));
         Assert.Equal("Alice 1 120 - -", Row(lb.myCandy));
+
+        lb.ShowLB("bestPlayer"); lb.ShowLB("PowerLB"); // switched before the first board's answer came
+        host.Frames(2);
         Host.NoExceptions();
     }
 

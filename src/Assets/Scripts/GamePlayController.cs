@@ -100,6 +100,7 @@ namespace Galranix
 
         private IEnumerator Start()
         {
+            if (instance != this) yield break;
             gameData = SessionsController.Instance.currentGame;
             DBManager.InitDB(gameData.lang);
             curConfig = GLOBAL.Instance.langSetups[gameData.lang];
@@ -886,6 +887,7 @@ namespace Galranix
                 if (wordsSubmitted.Count >= 7)
                 {
                     onWordSubmittionFailed?.Invoke("Game/TooManyWords");
+                    return;
                 }
                 var wordUnderTheCheck = tempSubmission;
                 ClearSubmittedWord();
@@ -957,7 +959,7 @@ namespace Galranix
                     wordsSubmitted.Remove(key);
                 }
                 CalculateMove();
-                if (onSubmitting != null)
+                if (onWordSubmitted != null)
                 {
                     onWordSubmitted.Invoke(null);
                 }

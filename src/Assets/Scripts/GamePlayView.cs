@@ -82,6 +82,7 @@ namespace Galranix
         {
             Tutorial.ActionTutorial("onGameScene");
             controller = GamePlayController.instance;
+            if (controller == null) return;
 
             if (controller.gameData.gameState == GameState.preSet)
                 if (controller.gameData.oponent._id == UserManager.myInfo.userId)
@@ -675,7 +676,7 @@ namespace Galranix
 
             if (avatar != null)
             {
-                if (!string.IsNullOrEmpty(details.icon) || string.IsNullOrEmpty(details.fb_id))
+                if (details.icon != "Tutorial" && (!string.IsNullOrEmpty(details.icon) || string.IsNullOrEmpty(details.fb_id)))
                     avatar.texture = GLOBAL.Instance.currentServer.GetImage(details.icon, details.gender);
                 else
                     if (details.icon == "Tutorial")

@@ -32,7 +32,7 @@ public class LoginScreen : MonoBehaviour
                 if (language == "en")
                     fp.transform.SetAsFirstSibling();
 
-                if(name.Length > 3) name = name.Remove(3,name.Length-3);
+                if(language.Length > 3) language = language.Remove(3,language.Length-3);
 
                 fp.Init(language, Resources.Load<Sprite>("Flags/" + language), Resources.Load<Sprite>("Flags/" + language + "_OFF"), true, () =>
                 {

@@ -85,8 +85,8 @@ namespace Galranix
                     string code = langPair.languageCode.Split('-')[0];
                     if (code == "en")
                         pocket.transform.SetAsFirstSibling();
-                    if (name.Length > 3)
-                        name = name.Remove(3, name.Length - 3);
+                    if (code.Length > 3)
+                        code = code.Remove(3, code.Length - 3);
                     pocket.Init(code, Resources.Load<Sprite>("Flags/" + code), Resources.Load<Sprite>("Flags/" + code + "_OFF"), true, () => { UserManager.ChangeUILanguage(langPair.languageCode); languageChanged(langPair.languageCode);});
                     langTabs[langPair.languageCode] = pocket;
                 }

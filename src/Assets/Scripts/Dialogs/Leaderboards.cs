@@ -200,6 +200,7 @@ namespace Galranix
 
                 new LeaderboardsEntriesRequest().SetLeaderboards(new List<string>() { currenConfig._id}).Send((response) =>
                 {
+                    if (showCurrent != tempCurrent || tempLb != currenConfig) return;
                     if (!response.HasErrors)
                     {
                         List<object> myEntries = ((IDictionary<string, object>)response.BaseData.BaseData)[currenConfig._id] as List<object>;

@@ -200,7 +200,7 @@ namespace Galranix
                             foreach (string friend in UserManager.Instance.extra.white)
                             {
                                 UserManager.GetProfile(friend, (response) => {
-                                    if (!listToShow.Contains(response) && LBprefab != null)
+                                    if (searchType == SearchType.friends && !listToShow.Contains(response) && LBprefab != null)
                                     {
                                         listToShow.Add(response);
                                         LBEntry_View LBgo = Instantiate(LBprefab, oponentsParent);
@@ -256,6 +256,7 @@ namespace Galranix
                                 (s) => {
                                     Debug.Log(s);
                                     CleanScroll();
+                                    SetSearchStatus(true, Constants.SearchNoMatches);
                                 });
                         }
 

@@ -33,7 +33,7 @@ namespace Galranix
 
         public void SetName(string newName)
         {
-            if(string.IsNullOrEmpty(curName))
+            if(string.IsNullOrEmpty(newName))
             {
                 curName = newName;
             }
@@ -45,9 +45,11 @@ namespace Galranix
             goodName = false;
             if(!string.IsNullOrEmpty(curName) && curName.Length > 3)
             {
+                string asked = curName;
                 GLOBAL.Instance.currentServer.FindByName(
                        curName,
                        (response) => {
+                           if (asked != curName) return;
                            goodName = response.Count == 0;
                            notUniqueName.gameObject.SetActive(!goodName);
                        },

@@ -176,15 +176,17 @@ namespace Galranix
 
         public void SetName(string newName)
         {
-            curName = string.IsNullOrEmpty(curName) ? newName : newName.Split(' ')[0];
+            curName = string.IsNullOrEmpty(newName) ? newName : newName.Split(' ')[0];
             notUniqueName.gameObject.SetActive(false);
             goodName = false;
 
             if (!string.IsNullOrEmpty(curName) && curName.Length > 3)
             {
+                string asked = curName;
                 GLOBAL.Instance.currentServer.FindByName(curName,
                     (response) =>
                     {
+                        if (asked != curName) return;
                         goodName = response.Count == 0;
                         notUniqueName.gameObject.SetActive(!goodName);
                     },
@@ -254,7 +256,7 @@ namespace Galranix
                 if (currentUserShow.avatarFrame != null)
                 {
                     currentUserShow.avatarFrame.sprite = UserManager.GetAvatarFrame(UserManager.Instance.extra.currentFrame);
-                    currentUserShow.avatarFrame.enabled = UserManager.Instance.extra.currentFrame != string.Empty;
+                    currentUserShow.avatarFrame.enabled = !string.IsNullOrEmpty(UserManager.Instance.extra.currentFrame);
                 }
             };
         }

@@ -115,7 +115,7 @@ namespace Galranix
                 if (!k.visibleFor.Contains(UserManager.myInfo.userId))
                     continue;
                 
-                if (k.SendDate.Subtract(oldend).Days>0)
+                if (k.SendDate.ToLocalTime().Date > oldend.ToLocalTime().Date)
                 {
                     GameObject go = Instantiate(timeBetween, msgParent);
                     go.GetComponentInChildren<Text>(true).text = k.SendDate.ToLocalTime().ToShortDateString();
@@ -221,7 +221,9 @@ namespace Galranix
                 return .4f;
             using (AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
             {
-                AndroidJavaObject View = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity").Get<AndroidJavaObject>("mUnityPlayer").Call<AndroidJavaObject>("getView");
+                using (AndroidJavaObject Activity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+                using (AndroidJavaObject Player = Activity.Get<AndroidJavaObject>("mUnityPlayer"))
+                using (AndroidJavaObject View = Player.Call<AndroidJavaObject>("getView"))
                 using (AndroidJavaObject Rct = new AndroidJavaObject("android.graphics.Rect"))
                 {
                     View.Call("getWindowVisibleDisplayFrame", Rct);
