@@ -81,6 +81,7 @@ namespace Galranix
             WWW www = new WWW(path);
             yield return www;
             Texture2D texture = www.texture;
+            www.Dispose();
 
             int width = texture.width;
             int height = texture.height;
@@ -93,6 +94,7 @@ namespace Galranix
             }
 
             Color[] pixels = texture.GetPixels((width - xSize) / 2, (height - ySize) / 2, xSize, ySize);
+            Destroy(texture);
             texture = new Texture2D(xSize, ySize, format, false);
             texture.SetPixels(pixels);
             texture.Apply();

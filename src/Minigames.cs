@@ -49,6 +49,7 @@ namespace Galranix
         {
             GLOBAL.Instance.CheckIfLastAndRemove(Constants.Dialog_Chances);
             GLOBAL.onSecond -= onSeconds;
+            StopGainingPower();
 
             AdsManager.Instance.ClearRewardedVideoActions();
         }
@@ -217,6 +218,7 @@ namespace Galranix
                 PanelVideoLoading.SetActive(true);
                 PlayLoadedAd.interactable = true;
                 PlayLoadedAd.GetComponentInChildren<Text>().text = LanguageManager.Instance.GetTextValue("Chances/Push");
+                PlayLoadedAd.onClick.RemoveAllListeners();
                 PlayLoadedAd.onClick.AddListener(() => { PlayMiniGame((int)CurrentGame.GameType); });
             }
             else

@@ -184,7 +184,7 @@ public class AccountTests : IDisposable
         host.Start();
         var bar = View<User_View>("TopBar");
         Assert.True(bar.loginScreen.activeSelf);
-        bar.SetName("Carol"); host.Frames(2);
+        bar.SetName("Carol Ann"); host.Frames(2); // the first word
         bar.GenderIsMale("female");
         bar.Send(); host.Frames(4);
 
@@ -193,6 +193,7 @@ public class AccountTests : IDisposable
         Assert.Equal(new[] { "Carol", "500", "40", "2", "3", "1", "Slots: 2/5" },
             Texts(bar.playerName, bar.coinsAmount, bar.diamondsAmount, bar.paperAmount, bar.rocksAmount, bar.scissorsAmount, bar.SlotsAmount));
         Assert.StartsWith("defava_female", bar.playerAvatars[2].texture.name);
+        Assert.Equal("true", PlayerPrefs.GetString(Constants.PP_LanguageUpdatedOnce)); // the back end took the language
         Host.NoExceptions();
     }
 
@@ -291,7 +292,9 @@ public class AccountTests : IDisposable
         view.PickAvatar(); host.Until(() => view.avatarTexture != null);
         view.SetBackground(); host.Until(() => view.background != null);
         view.NextFrame();
-        view.Apply(); Wait(() => posts.Count == 2);
+        view.Apply(); host.Frames(1);
+        Assert.Single(host.Sent(".GetUploadUrlRequest")); // one upload at a time
+        Wait(() => posts.Count == 2);
         host.Frames(3);
 
         Assert.Equal(new[] { "Dora", "Dora", "gold" }, new[] { Sent1(".ChangeUserDetailsRequest", "displayName"), view.currentUserShow.usernameTxt.text, Sent1("OnFrameChanged", "newFrameName") });

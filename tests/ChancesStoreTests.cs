@@ -196,6 +196,23 @@ namespace Galranix.Tests
         }
 
         [Fact]
+        public void HidingChancesWhileWaitingKeepsOnePowerCounterAndOneAdButton()
+        {
+            Minigames chances = Chances();
+            Host.Add<Text>((chances.PlayLoadedAd = Host.Add<Button>(chances.transform, "Play")).transform, "Label");
+            chances.PlayMiniGame(Monets);
+            chances.gameObject.SetActive(false); chances.gameObject.SetActive(true);
+            host.Frames(20);
+            Assert.InRange(int.Parse(chances.PowerWaitingReward.text.Substring(1)), 1, 2); // one a second
+            host.Frames(20); // the ad has loaded meanwhile, and each showing offers it
+            chances.gameObject.SetActive(false); chances.gameObject.SetActive(true);
+            chances.gameObject.SetActive(false); chances.gameObject.SetActive(true);
+            chances.PlayLoadedAd.onClick.Invoke(); host.Frames(2);
+            Assert.Single(host.Sent("videoWatched"));
+            Host.NoExceptions();
+        }
+
+        [Fact]
         public void GiveAwayOutcomesFollowTheOddsAndEachSendsGAwayOnce()
         {
             Minigames chances = Chances(false);

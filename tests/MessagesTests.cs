@@ -161,7 +161,8 @@ public class MessagesTests
 
         Assert.Equal(new[] { "Bob Rematch? 2 True", "Carol Smith Thanks  False", "Dave Hi 1 True" }, menu.GetComponentsInChildren<Dialog_View>()
             .Select(v => $"{T(v, "oponentName")} {T(v, "lastMsg")} {T(v, "amountNewMsg")} {Badge(v, "amountNewMsg")}"));
-        Assert.Equal(new[] { "Bob Rematch? 2", "Carol Smith Thanks 0", "Dave Hi 1" }, person.GetComponentsInChildren<ChatMessage_View>().Select(v => $"{T(v, "oponentName")} {T(v, "Msg")} {T(v, "time")}"));
+        string Hm(long ms) => DateTimeOffset.FromUnixTimeMilliseconds(ms).LocalDateTime.ToString("HH:mm"); // the newest message's time
+        Assert.Equal(new[] { "Bob Rematch? " + Hm(D3), "Carol Smith Thanks " + Hm(D1 + 1), "Dave Hi " + Hm(D3 + 1) }, person.GetComponentsInChildren<ChatMessage_View>().Select(v => $"{T(v, "oponentName")} {T(v, "Msg")} {T(v, "time")}"));
         Host.NoExceptions();
     }
 

@@ -225,7 +225,7 @@ namespace Galranix.Tests
             Assert.Equal("g3:accept+decline g4:accept+decline", Tab(F.incomeInvite));
             Assert.Equal("g5:cancel", Tab(F.issued));
             Assert.Equal("g7:remove+revenge g6:remove+replay", Tab(F.finished));
-            Assert.Contains("g9", Ids("DeclineChallenge"));
+            Assert.Equal(new[] { "g9" }, Ids("DeclineChallenge")); // once
             Assert.DoesNotContain("g9", SessionsController.Instance.sessionsDic.Keys);
             Host.NoExceptions();
         }

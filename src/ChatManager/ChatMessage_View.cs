@@ -19,7 +19,7 @@ namespace Galranix
             if (CMM.Companions.ContainsKey(id))
                 oponentName.text = CMM.Companions[id];
             Msg.text = CMM.GetLastMessage(id).cm_text;
-            time.text = CMM.GetAmountNewMsg(id).ToString();
+            time.text = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).AddMilliseconds(CMM.GetLastMessage(id).cm_time).ToLocalTime().ToString("HH:mm");
         }
     }
 }

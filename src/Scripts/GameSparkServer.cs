@@ -342,6 +342,7 @@ namespace Galranix
 			LogEventRequest request = new LogEventRequest().SetEventKey(Constants.OnUiLanguageChanged);
 			request.SetEventAttribute(Constants.NewUiLanguage, lang);
 			request.Send((response) => {
+				if(success != null) success.Invoke(null);
 			}, (error) => {
 				if(errorResponse != null) errorResponse.Invoke(error.JSONString);
 			});
@@ -387,6 +388,7 @@ namespace Galranix
             }, (error) =>
             {
                 Debug.LogWarning(error.JSONString);
+                data.Invoke();
             });
         }
         public void GetExtra(string id, Action<ExtraInfo> data) {
@@ -429,7 +431,7 @@ namespace Galranix
         {
             string filePath = Path.Combine(Application.persistentDataPath, "icons");
             filePath = Path.Combine(filePath, url);
-            bool web = false;
+            bool web = false, failed = false;
             WWW www = null;
             
             bool useCached = File.Exists(filePath);
@@ -456,11 +458,12 @@ namespace Galranix
                     else
                     {
                         Debug.Log(response.Errors);
-                        StopCoroutine("getCachedWWW");
+                        failed = true;
                     }
                 });
             }
-            yield return new WaitUntil(() => www != null);
+            yield return new WaitUntil(() => www != null || failed);
+            if (failed) yield break;
             yield return www;
             if(www.error == null) {
                 
@@ -522,7 +525,7 @@ namespace Galranix
 
         public IEnumerator LoadingDelay(Texture2D texture, string fileName)
         {
-            if (uploading)
+            while (uploading)
             {
                 yield return null;
                 Debug.Log(fileName);

@@ -53,7 +53,8 @@ namespace Galranix {
 		}
 		IEnumerator CloseWithDelay(string id){
 			yield return null;
-			SessionsController.Instance.DeclineChallenge(id);
+			if (SessionsController.Instance.sessionsDic.ContainsKey(id))
+				SessionsController.Instance.DeclineChallenge(id);
 		}
 		public void ShowSessions() {
 			ClearSessionsField();

@@ -256,13 +256,15 @@ namespace Galranix
             }
         }
 		public void SetName(string newName) {
-			curName = string.IsNullOrEmpty (curName) ? newName : newName.Split (' ') [0];
+			curName = string.IsNullOrEmpty (newName) ? newName : newName.Split (' ') [0];
 			notUniqueName.gameObject.SetActive (false);
 			enterBtn.gameObject.SetActive (false);
 			if (!string.IsNullOrEmpty (curName)) {
 				if (curName.Length >= minLength) {
+					string asked = curName;
 					GLOBAL.Instance.currentServer.FindByName (curName, 
 						response => {
+							if (asked != curName) return;
 							if (response.Count > 0) {
 								notUniqueName.gameObject.SetActive (true);
 							} else {

@@ -18,6 +18,9 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> persistent = new List<Delegate>();
         internal readonly List<Delegate> runtime = new List<Delegate>();
 
+        /// <summary>Removes the listeners added at run time; those set in the Inspector stay, as in Unity.</summary>
+        public void RemoveAllListeners() => runtime.Clear();
+
         internal void Raise(Action<Delegate> call)
         {
             foreach (var d in persistent.Concat(runtime).ToArray())

@@ -69,6 +69,9 @@ namespace UnityEngine
         }
 
         public void LoadImageIntoTexture(Texture2D texture) => texture.Decode(bytes);
+
+        /// <summary>Lets go of the downloaded data.</summary>
+        public void Dispose() => data = null;
     }
 
     public class WWWForm
