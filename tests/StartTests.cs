@@ -62,7 +62,7 @@ namespace Galranix.Tests
         {
             Engine.OnSceneLoad = BuildMenu;
             host.Answers.Remove("GetGSetups");
-            host.Answers.Remove(".AccountDetailsRequest");
+            host.Answers.Remove(".AccountDetailsRequest"); // the account fails too: its load still counts as done
             new GameObject("Splash").AddComponent<SplashScene>().splashes.Add(new SplashInstance { duration = 1f });
             host.Global();
             host.Until(() => SceneManager.GetActiveScene().name == Constants.MenuScene && GLOBAL.Instance.setupsLoaded && !GLOBAL.Loading);
